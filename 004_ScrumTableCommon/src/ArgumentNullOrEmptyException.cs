@@ -1,0 +1,10 @@
+using System;
+
+namespace ScrumTable.Common
+{
+    public class ArgumentNullOrEmptyException : ArgumentNullException
+    {
+         public ArgumentNullOrEmptyException(string paramName) : base(paramName)
+         { }
+    }
+}

@@ -1,0 +1,19 @@
+using ScrumTable.DL.Data.Generic.Cache;
+using ScrumTable.DL.Data.TFS.Services.Reporting;
+
+namespace ScrumTable.DL.Data.TFS.Bulk.Services
+{
+    /// <summary>
+    /// Load token for a report; it also carries the report's full URI, which LoadReport needs.
+    /// </summary>
+    internal class ReportDataLoadToken : ElementDataLoadToken<ReportService.CatalogItem, CacheReport>
+    {
+        internal System.Uri FullReportPath { get; private set; }
+
+        internal ReportDataLoadToken(ReportService.CatalogItem rawReport, System.Uri fullReportPath)
+            : base(rawReport)
+        {
+            FullReportPath = fullReportPath;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace ScrumTable.UI.ViewModel
+{
+    /// <summary>
+    /// Kind of card played in scrum poker.
+    /// </summary>
+    public enum ScrumPokerCardType
+    {
+        Number,
+        Question,
+        CoffeeBreak
+    }
+}

@@ -1,0 +1,11 @@
+using Microsoft.Practices.Unity;
+using ScrumTable.UI.ViewModel.Data;
+
+namespace ScrumTable.UI.ViewModel.Tools
+{
+    public class ViewModelTool : ViewModelBase
+    {
+        [Dependency]
+        public ScrumViewModelData ScrumData { get; set; }
+    }
+}

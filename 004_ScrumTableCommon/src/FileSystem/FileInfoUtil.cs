@@ -24,7 +24,7 @@ namespace ScrumTable.Common.FileSystem
             }
         }
 
-        public static FileStream OpenNewForWriting(String filePath)
+        public static FileStream OpenNewForWriting(this String filePath)
         {
             if (File.Exists(filePath)) File.Delete(filePath);
             // FileShare.Write lets other writers open the file but not readers.

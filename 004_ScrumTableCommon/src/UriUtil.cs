@@ -5,6 +5,11 @@ namespace ScrumTable.Common
     public static class UriUtil
     {
         /// <summary>
+        /// The uri that stands for no link.
+        /// </summary>
+        public static readonly Uri Empty = new Uri(string.Empty, UriKind.Relative);
+
+        /// <summary>
         /// The file path the uri stands for, whether it is absolute or relative.
         /// </summary>
         public static string ToLocalPath(this Uri thisPtr)

@@ -45,7 +45,7 @@ namespace ScrumTable.Common.Monitoring
 
             if (identifier == _identifier)
             {
-                _callback(new DataResult(e));
+                _callback(new DataResult<object>(null, e));
                 _identifier = null;
             }
         }

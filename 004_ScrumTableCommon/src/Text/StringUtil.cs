@@ -1,0 +1,25 @@
+using System;
+
+namespace ScrumTable.Common.Text
+{
+    public static class StringUtil
+    {
+        /// <summary>
+        /// The text between the first begin marker and the end marker after it; the text itself
+        /// where the begin marker is missing.
+        /// </summary>
+        public static string CutOff(string toCut, string begin, string end)
+        {
+            PreCondition.AssertNotNull(toCut, "toCut");
+
+            int start = toCut.IndexOf(begin, StringComparison.OrdinalIgnoreCase);
+            if (start < 0)
+            {
+                return toCut;
+            }
+            start += begin.Length;
+            int stop = toCut.IndexOf(end, start, StringComparison.Ordinal);
+            return (stop < 0) ? toCut.Substring(start) : toCut.Substring(start, stop - start);
+        }
+    }
+}

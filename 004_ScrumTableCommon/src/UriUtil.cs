@@ -17,5 +17,14 @@ namespace ScrumTable.Common
             PreCondition.AssertNotNull(thisPtr, "thisPtr");
             return thisPtr.IsAbsoluteUri ? thisPtr.LocalPath : Uri.UnescapeDataString(thisPtr.OriginalString);
         }
+    
+        /// <summary>
+        /// Tells whether the uri names a file: a file uri or a relative path.
+        /// </summary>
+        public static bool ContainsFilePath(this Uri thisPtr)
+        {
+            PreCondition.AssertNotNull(thisPtr, "thisPtr");
+            return !thisPtr.IsAbsoluteUri || thisPtr.IsFile;
+        }
     }
 }

@@ -24,7 +24,7 @@ namespace ScrumTable.DL.Data.Local {
 		/// </summary>
 		public DataSourceLinkFormat RequiredLinkFormat {
 			get {
-				return DataSourceLinkFormat.File;
+				return DataSourceLinkFormat.FilePath;
 			}
 		}
 

@@ -267,7 +267,7 @@ namespace ScrumTable.DL.Data.Local
                     0,
                     GetIterationId(indexEntry.RawDataObjectIds),
                     GetData(indexEntry.RawDataObject, _schema.BugSchema.State, this[indexEntry.RawDataObjectIds].ProjectBaseData.BugType.Workflow.TransitionStart),
-                    GetData(indexEntry.RawDataObject, _schema.BugSchema.Description, null),
+                    GetData(indexEntry.RawDataObject, _schema.BugSchema.Description, (string)null),
                     string.Empty,
                     LoadValues(indexEntry.RawDataObject, _schema.BugSchema),
                     LoadParentLink(indexEntry.RawDataObjectIds),
@@ -292,7 +292,7 @@ namespace ScrumTable.DL.Data.Local
                     0,
                     GetIterationId(indexEntry.RawDataObjectIds),
                     GetData(indexEntry.RawDataObject, _schema.UserStorySchema.State, this[indexEntry.RawDataObjectIds].ProjectBaseData.UserStoryType.Workflow.TransitionStart),
-                    GetData(indexEntry.RawDataObject, _schema.UserStorySchema.Description, null),
+                    GetData(indexEntry.RawDataObject, _schema.UserStorySchema.Description, (string)null),
                     string.Empty,
                     LoadValues(indexEntry.RawDataObject, _schema.UserStorySchema),
                     new CacheWorkItemLink[] { },
@@ -316,7 +316,7 @@ namespace ScrumTable.DL.Data.Local
                         0,
                         GetIterationId(indexEntry.RawDataObjectIds),
                         GetData(indexEntry.RawDataObject, _schema.TaskSchema.State, this[indexEntry.RawDataObjectIds].ProjectBaseData.TaskType.Workflow.TransitionStart),
-                        GetData(indexEntry.RawDataObject, _schema.TaskSchema.Description, null),
+                        GetData(indexEntry.RawDataObject, _schema.TaskSchema.Description, (string)null),
                         string.Empty,
                         LoadValues(indexEntry.RawDataObject, _schema.TaskSchema),
                         LoadParentLink(indexEntry.RawDataObjectIds),
@@ -378,9 +378,9 @@ namespace ScrumTable.DL.Data.Local
                               .Where(index => index.RawDataObjectIds.ParentChain == rawParentChain);
             foreach (var indexEntry in data)
             {
-                attachments.Add(_context.ElementFactory.CreateAttachment(GetData(indexEntry.RawDataObject, _schema.AttachmentSchema.Name, null),
+                attachments.Add(_context.ElementFactory.CreateAttachment(GetData(indexEntry.RawDataObject, _schema.AttachmentSchema.Name, (string)null),
                                                                         indexEntry.Index,
-                                                                        GetData(indexEntry.RawDataObject, _schema.AttachmentSchema.Description, null),
+                                                                        GetData(indexEntry.RawDataObject, _schema.AttachmentSchema.Description, (string)null),
                                                                         GetUriData(indexEntry.RawDataObject, _schema.AttachmentSchema.Uri)));
             }
             return attachments;

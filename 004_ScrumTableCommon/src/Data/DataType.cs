@@ -50,6 +50,21 @@ namespace ScrumTable.Common.Data
             }
         }
 
+        /// <summary>
+        /// The data type whose values are of the given class.
+        /// </summary>
+        public static DataType TryToDataType(Type classType)
+        {
+            if (classType == typeof(int)) { return DataType.Integer; }
+            if (classType == typeof(double) || classType == typeof(decimal) || classType == typeof(float)) { return DataType.Decimal; }
+            if (classType == typeof(bool)) { return DataType.Boolean; }
+            if (classType == typeof(DateTime)) { return DataType.DateTime; }
+            if (classType == typeof(Guid)) { return DataType.Guid; }
+            if (classType == typeof(Uri)) { return DataType.Uri; }
+            if (classType == typeof(ValueChain<string>)) { return DataType.Reference; }
+            return DataType.String;
+        }
+
         public static DataType ParseDataType(string name)
         {
             PreCondition.AssertNotNullOrEmpty(name, "name");

@@ -1,6 +1,8 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using ScrumTable.Common.Properties;
 
 namespace ScrumTable.Common.Security
 {
@@ -21,6 +23,19 @@ namespace ScrumTable.Common.Security
         }
 
         public ConnectionInformation Selected { get; private set; }
+
+        /// <summary>
+        /// Makes the user with the given back-end id the selected one.
+        /// </summary>
+        public void Select(string backEndId)
+        {
+            ConnectionInformation connection = _connections.FirstOrDefault(c => c.BackEndId != null && c.BackEndId == backEndId);
+            if (connection == null)
+            {
+                throw new ArgumentException(Resources.ExcConInfoMgrUniqueIdUnavailable, "backEndId");
+            }
+            Selected = connection;
+        }
 
         /// <summary>
         /// Tells whether a user with the given back-end id is among the connections.

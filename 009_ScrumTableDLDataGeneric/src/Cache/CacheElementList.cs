@@ -214,7 +214,7 @@ namespace ScrumTable.DL.Data.Generic.Cache
         {
             // Position in _sortedList, counting Removed buckets, so it can differ from the index
             // TryGetByWithIndex reports for the same element.
-            return _sortedList.IndexOf(p => p.Element.UniqueId == uniqueId);
+            return _sortedList.GetIndex(p => p.Element.UniqueId == uniqueId);
         }
 
         public T TryGetByIdWithIndex(string uniqueId, out int index)

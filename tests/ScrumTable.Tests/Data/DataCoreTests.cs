@@ -10,6 +10,7 @@ using Xunit;
 
 namespace ScrumTable.Tests.Data
 {
+    [Collection("Working folder")]
     public class DataCoreTests
     {
         private const string Schemata =

@@ -550,6 +550,11 @@ namespace ScrumTable.BL.DM.DataManagement
 
         #region Private methods
 
+        private static TItem CreateInstance<TItem>(IDomainContext context, IDataObject dataObject, DomainBase parent) where TItem : DomainBase, new()
+        {
+            return DomainBase.CreateInstance<TItem>(context, dataObject, parent);
+        }
+
         private void DisposeChildren()
         {
             if (_dataStorage != null)
@@ -670,7 +675,7 @@ namespace ScrumTable.BL.DM.DataManagement
                 {
                     switch (e.Action)
                     {
-                        case DataAccessObjectChangedAction.Insert:
+                        case DataAccessObjectChangedAction.Add:
                             // An insert for an id already cached is treated as a move: the cached
                             // item is moved to the collection given by the chain, without writing
                             // to the store.
@@ -683,7 +688,7 @@ namespace ScrumTable.BL.DM.DataManagement
                                 AddNew(DataStorage, CreateInstance<T>(_context, e.ChangedItem, _parent));
                             }
                             break;
-                        case DataAccessObjectChangedAction.Delete:
+                        case DataAccessObjectChangedAction.Remove:
                             // Deletes for ids not in the cache are ignored; the store is not
                             // touched again.
                             if (ContainsId(e.ItemIdChain.Top))

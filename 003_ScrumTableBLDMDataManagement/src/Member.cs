@@ -53,7 +53,7 @@ namespace ScrumTable.BL.DM.DataManagement
 
         public Uri PictureUri
         {
-            get { return DataObject.GetData(Schema.MemberSchema.PictureUri); }
+            get { return DataObject.GetData<Uri>(Schema.MemberSchema.PictureUri); }
         }
 
         public bool CanLogIn

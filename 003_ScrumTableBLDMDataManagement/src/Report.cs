@@ -55,7 +55,7 @@ namespace ScrumTable.BL.DM.DataManagement
         /// <value>The path.</value>
         public Uri FullPath
         {
-            get { return DataObject.GetData(Schema.ReportSchema.FullPath); }
+            get { return DataObject.GetData<Uri>(Schema.ReportSchema.FullPath); }
         }
 
         /// <inheritdoc />

@@ -11,7 +11,7 @@ namespace ScrumTable.Common
         /// Converts the value to T: a T is taken as it is, anything else goes through
         /// Convert.ChangeType with the invariant culture.
         /// </summary>
-        public static T ChangeType<T>(object value)
+        public static T ChangeType<T>(this object value)
         {
             return (T)ChangeType(value, typeof(T));
         }

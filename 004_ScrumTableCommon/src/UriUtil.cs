@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using ScrumTable.Common.Collections;
 
 namespace ScrumTable.Common
 {
@@ -25,6 +28,21 @@ namespace ScrumTable.Common
         {
             PreCondition.AssertNotNull(thisPtr, "thisPtr");
             return !thisPtr.IsAbsoluteUri || thisPtr.IsFile;
+        }
+    
+        /// <summary>
+        /// The given query arguments followed by the given name=value pairs, escaped, joined by '&amp;'.
+        /// </summary>
+        public static string CreateQueryString(string arguments, IEnumerable<Pair<string, string>> items)
+        {
+            PreCondition.AssertNotNull(items, "items");
+
+            IEnumerable<string> parts = items.Select(item => Uri.EscapeDataString(item.Left) + "=" + Uri.EscapeDataString(item.Right ?? string.Empty));
+            if (!string.IsNullOrEmpty(arguments))
+            {
+                parts = new[] { arguments }.Concat(parts);
+            }
+            return string.Join("&", parts.ToArray());
         }
     }
 }

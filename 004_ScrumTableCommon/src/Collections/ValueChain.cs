@@ -31,6 +31,11 @@ namespace ScrumTable.Common.Collections
 
         public int Count { get { return _chain.Length; } }
 
+        /// <summary>
+        /// The ids from the bottom to the top.
+        /// </summary>
+        public IList<T> Chain { get { return _chain; } }
+
         public T this[int index] { get { return _chain[index]; } }
 
         /// <summary>

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace ScrumTable.Common.Text
 {
@@ -20,6 +22,12 @@ namespace ScrumTable.Common.Text
             start += begin.Length;
             int stop = toCut.IndexOf(end, start, StringComparison.Ordinal);
             return (stop < 0) ? toCut.Substring(start) : toCut.Substring(start, stop - start);
+        }
+    
+        public static string Join(IEnumerable<string> values, string separator)
+        {
+            PreCondition.AssertNotNull(values, "values");
+            return string.Join(separator, values.ToArray());
         }
     }
 }

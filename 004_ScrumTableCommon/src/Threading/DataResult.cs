@@ -18,6 +18,11 @@ namespace ScrumTable.Common.Threading
     /// </summary>
     public class DataResult : IDataResult, IAsyncResult
     {
+        /// <summary>
+        /// A call that finished without error or data.
+        /// </summary>
+        public static readonly DataResult Empty = new DataResult(null);
+
         public DataResult(Exception error)
         {
             Error = error;

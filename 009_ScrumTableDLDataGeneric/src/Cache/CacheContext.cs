@@ -8,7 +8,8 @@ namespace ScrumTable.DL.Data.Generic.Cache
 {
     /// <summary>
     /// The data a driver loaded: its projects, the project worked on, and the factory of its
-    /// elements. Elements raise change events only while PropagateEvents is set.
+    /// elements. Elements raise change events only while PropagateEvents is set (while changes are
+    /// merged back, see EnableEventPropagation).
     /// </summary>
     public class CacheContext : CacheElementBase
     {
@@ -19,7 +20,6 @@ namespace ScrumTable.DL.Data.Generic.Cache
 
             Schema = schema;
             ElementFactory = new CacheElementFactory();
-            PropagateEvents = true;
             Projects = new CacheElementList<CacheProject>(null, this, CacheElementCompareMethod.UniqueId);
         }
 
@@ -54,7 +54,6 @@ namespace ScrumTable.DL.Data.Generic.Cache
         public IDisposable EnableEventPropagation(Action onEnd)
         {
             bool propagateEvents = PropagateEvents;
-            PropagateEvents = true;
             return new DisposeAction(() =>
                 {
                     PropagateEvents = propagateEvents;

@@ -45,10 +45,6 @@ namespace ScrumTable.DL.Data.Generic.Cache
 
         public object DefaultValue { get; private set; }
 
-        protected override CacheElementBase CreateCloneInstance()
-        {
-            return new CacheFieldDefinition(UniqueId, Id, Name, BackEndId, DisplayName, Schema, FieldTypeFormat, AllowedValues, DefaultValue, SuggestedValues);
-        }
 
         private static ICollection<object> ToList(IEnumerable values)
         {
@@ -64,11 +60,6 @@ namespace ScrumTable.DL.Data.Generic.Cache
         internal CacheFieldDefinition(string uniqueId, string name, string displayName, DataType dataType, T defaultValue, IEnumerable<T> allowedValues, IEnumerable<T> suggestedValues)
             : base(uniqueId, -1, name, name, displayName, null, dataType, allowedValues, defaultValue, suggestedValues)
         {
-        }
-
-        protected override CacheElementBase CreateCloneInstance()
-        {
-            return new CacheFieldDefinition<T>(UniqueId, Name, DisplayName, FieldTypeFormat, (T)DefaultValue, AllowedValues.Cast<T>(), SuggestedValues.Cast<T>());
         }
     }
 }

@@ -17,10 +17,5 @@ namespace ScrumTable.DL.Data.Generic.Cache
         {
             get { return _referenceName; }
         }
-
-        protected override CacheElementBase CreateCloneInstance()
-        {
-            return new CacheTeam(UniqueId, Id, Name, _referenceName);
-        }
     }
 }

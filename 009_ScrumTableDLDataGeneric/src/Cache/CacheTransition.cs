@@ -16,10 +16,5 @@ namespace ScrumTable.DL.Data.Generic.Cache
         public string From { get; private set; }
 
         public string To { get; private set; }
-
-        protected override CacheElementBase CreateCloneInstance()
-        {
-            return new CacheTransition(UniqueId, From, To);
-        }
     }
 }

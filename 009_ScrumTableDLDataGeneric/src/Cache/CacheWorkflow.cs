@@ -6,8 +6,8 @@ using ScrumTable.DL.Data.Schema;
 namespace ScrumTable.DL.Data.Generic.Cache
 {
     /// <summary>
-    /// The states of a work item type and the moves between them. A strict workflow allows only
-    /// its transitions.
+    /// The moves between the states of a work item type, and the state a new work item starts in
+    /// (the transition from no state, which is not one of the moves).
     /// </summary>
     public class CacheWorkflow : CacheElementBase
     {
@@ -18,7 +18,10 @@ namespace ScrumTable.DL.Data.Generic.Cache
 
             StateSchema = stateSchema;
             IsStrict = isStrict;
-            Transitions = new CacheElementList<CacheTransition>(transitions, this, CacheElementCompareMethod.UniqueId);
+            List<CacheTransition> allTransitions = (transitions ?? new CacheTransition[0]).ToList();
+            CacheTransition start = allTransitions.FirstOrDefault(transition => transition.From == string.Empty);
+            TransitionStart = (start != null) ? start.To : allTransitions.Select(transition => transition.From).FirstOrDefault();
+            Transitions = new CacheElementList<CacheTransition>(allTransitions.Where(transition => transition.From != string.Empty), this, CacheElementCompareMethod.UniqueId);
         }
 
         public SchemaBase StateSchema { get; private set; }
@@ -30,19 +33,6 @@ namespace ScrumTable.DL.Data.Generic.Cache
         /// <summary>
         /// The state a new work item starts in: where the transition from no state leads.
         /// </summary>
-        public string TransitionStart
-        {
-            get
-            {
-                CacheTransition start = Transitions.FirstOrDefault(transition => transition.From == string.Empty)
-                    ?? Transitions.FirstOrDefault();
-                return (start == null) ? null : start.To;
-            }
-        }
-
-        protected override CacheElementBase CreateCloneInstance()
-        {
-            return new CacheWorkflow(UniqueId, Transitions.Select(transition => (CacheTransition)transition.Clone()).ToList(), StateSchema, IsStrict);
-        }
+        public string TransitionStart { get; private set; }
     }
 }

@@ -18,7 +18,7 @@ namespace ScrumTable.BL.DM.DataManagement
 
         public string Name { get; private set; }
 
-        public int Id { get; private set; }
+        public int Id { get; set; }
 
         public static bool operator ==(ScrumState left, ScrumState right)
         {

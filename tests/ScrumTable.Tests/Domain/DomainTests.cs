@@ -24,7 +24,7 @@ namespace ScrumTable.Tests.Domain
             new LocalDriverTests();
         }
 
-        private static Project LoadProject()
+        internal static Project LoadProject()
         {
             IDomainContext context = DomainContextFactory.Create(DataConnectionFactory.Create(LocalDriverTests.LocalDriver));
             Exception error = new Exception("no callback");

@@ -32,7 +32,7 @@ namespace ScrumTable.Common
             return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
         }
     
-        public static string ConvertToString(object data)
+        public static string ConvertToString(this object data)
         {
             return ConvertToString(data, null, null);
         }
@@ -97,6 +97,37 @@ namespace ScrumTable.Common
                 return DateTime.Parse(data, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
             }
             return ChangeType(data, type);
+        }
+    
+        /// <summary>
+        /// Converts the value to the type as ChangeType does; false where it has no such form.
+        /// </summary>
+        public static bool TryChangeType(object value, Type type, out object result)
+        {
+            try
+            {
+                result = ChangeType(value, type);
+                return true;
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException)
+            {
+                result = null;
+                return false;
+            }
+        }
+
+        public static bool TryConvertFromString(Type type, string data, out object result)
+        {
+            try
+            {
+                result = ConvertFromString(data, type);
+                return true;
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException)
+            {
+                result = null;
+                return false;
+            }
         }
     }
 }

@@ -34,7 +34,7 @@ namespace ScrumTable.DL.Data.Excel {
         public DataSourceLinkFormat RequiredLinkFormat {
             get {
                 // Links are file paths. DataConnection maps the moniker to a data file path.
-                return DataSourceLinkFormat.File;
+                return DataSourceLinkFormat.FilePath;
             }
         }
 

@@ -6,7 +6,7 @@ namespace ScrumTable.DL.Data.Excel {
     using System.Reflection;
     using DL.Data.Generic;
     using DL.Data.Excel.Properties;
-    using Common.Reflection;
+    using ScrumTable.Common.Reflection;
     
     /// <summary>
     /// Encapsulates a dynamical data backend connection.

@@ -10,11 +10,11 @@ namespace ScrumTable.DL.Data.Excel {
     using DL.Data.Excel.Services.Excel;
     using DL.Data.Schema;
     using DL.Data.Schema.ScrumTableV1;
-    using Common;
-    using Common.Collections;
-    using Common.Data;
-    using Common.Excel.OpenXmlSdk.Extensions;
-    using Common.Security;
+    using ScrumTable.Common;
+    using ScrumTable.Common.Collections;
+    using ScrumTable.Common.Data;
+    using ScrumTable.Common.Excel.OpenXmlSdk.Extensions;
+    using ScrumTable.Common.Security;
 
     [SuppressMessage("StyleCopPlus.StyleCopPlusRules", "SP1101:PrefixLocalCallsWithThis", Justification = "Stfu")]
     [SuppressMessage("Microsoft.Usage", "CA2202:Do not dispose objects multiple times", Justification = "Required for compatibility with non .NET 4 environments")]
@@ -436,7 +436,7 @@ namespace ScrumTable.DL.Data.Excel {
             PreCondition.AssertNotNullOrEmpty(filePathToDeserialize, "filePathToDeserialize");
 
             this.ExcelFilePath = filePathToDeserialize;
-            this.ExcelWorkbookMapper = new WorkbookMapper(new Common.Excel.OpenXmlSdk.OpenXmlWorkbookSerializer(this.ExcelFilePath), this._schema);
+            this.ExcelWorkbookMapper = new WorkbookMapper(new ScrumTable.Common.Excel.OpenXmlSdk.OpenXmlWorkbookSerializer(this.ExcelFilePath), this._schema);
 
             this.LoadMembers();
             this.LoadWorkItemTypes();

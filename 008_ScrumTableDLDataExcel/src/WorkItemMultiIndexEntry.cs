@@ -4,7 +4,7 @@ namespace ScrumTable.DL.Data.Excel {
     using System.Collections.Generic;
     using System.Data;
     using DL.Data.Generic.Cache;
-    using Common.Collections;
+    using ScrumTable.Common.Collections;
     
     /// <summary>
     /// One work item row, indexed by both BackEndId and Id. Both must be set before the entry is

@@ -2,6 +2,7 @@ using System.Data;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using ClosedXML.Excel;
+using ScrumTable.Common.Collections;
 using ScrumTable.Common.Data;
 using ScrumTable.Common.Excel.OpenXmlSdk.Extensions;
 

@@ -210,8 +210,8 @@ namespace ScrumTable.DL.Data.Excel.Services
                 existingRow.SetColumnValue(
                     excelWorkbookMapper.GetRefIdFieldName(_dataContext.Schema.IterationSchema),
                     refId);
-                existingRow.SetColumnValue(_dataContext.Schema.IterationSchema.EndTime.SchemaMappedName, pair.Value.Element.EndDate);
-                existingRow.SetColumnValue(_dataContext.Schema.IterationSchema.StartTime.SchemaMappedName, pair.Value.Element.StartDate);
+                existingRow.SetColumnValue(_dataContext.Schema.IterationSchema.EndTime.SchemaMappedName, pair.Value.Element.EndTime);
+                existingRow.SetColumnValue(_dataContext.Schema.IterationSchema.StartTime.SchemaMappedName, pair.Value.Element.StartTime);
             }
         }
 
@@ -349,7 +349,7 @@ namespace ScrumTable.DL.Data.Excel.Services
                     SheetValueDefinition.ToDefaultValue(context.WorkItem.State) : context.WorkItem.State);
             // An unassigned item writes null and clears the member column.
             context.WorkItemRow.SetColumnValue(context.WorkItem.Type.MemberIdField.Schema.SchemaMappedName,
-                (context.WorkItem.AssignedToMember != null) ? context.WorkItem.AssignedToMember.ReferenceName : null);
+                context.WorkItem.AssignedMember);
             context.WorkItemRow.SetColumnValue(excelWorkbookMapper.GetIterationIdFieldName(context.WorkItem.Type.Schema),
                 (context.WorkItem.Iteration != null) ? RefIdConverter.ToRefId(context.WorkItem.Iteration.Id, context.WorkItem.Iteration.Name) : null);
             FillDynamicWorkItemValues(context);

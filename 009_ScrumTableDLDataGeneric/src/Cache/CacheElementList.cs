@@ -200,7 +200,7 @@ namespace ScrumTable.DL.Data.Generic.Cache
         {
             // Also finds Removed elements. A null uniqueId makes the dictionary throw
             // ArgumentNullException.
-            return _indexedList.ContainsKey(uniqueId)
+            return uniqueId != null && _indexedList.ContainsKey(uniqueId)
                        ? _indexedList[uniqueId].Element
                        : null;
         }

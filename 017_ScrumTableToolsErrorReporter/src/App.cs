@@ -15,14 +15,14 @@ namespace ScrumTable.Tools.ErrorReporter
             // Base start-up runs between the start and completion messages, both stamped with the
             // assembly version.
             Logger<App>.SurroundInfo(
-                String.Format(Properties.Resources.LogStartUp, Assembly.GetExecutingAssembly().GetName().Version),
-                String.Format(Properties.Resources.LogStartUpCompleted, Assembly.GetExecutingAssembly().GetName().Version),
+                String.Format(ErrorReporter.Properties.Resources.LogStartUp, Assembly.GetExecutingAssembly().GetName().Version),
+                String.Format(ErrorReporter.Properties.Resources.LogStartUpCompleted, Assembly.GetExecutingAssembly().GetName().Version),
                 () => base.OnStartup(eventArgs));
         }
 
         private void InitializeLogging()
         {
-            Logger<App>.SurroundInfo(Properties.Resources.LogInitializeLogging, Properties.Resources.LogInitializeLoggingCompleted,
+            Logger<App>.SurroundInfo(ErrorReporter.Properties.Resources.LogInitializeLogging, ErrorReporter.Properties.Resources.LogInitializeLoggingCompleted,
                 () =>
                 {
                     LoggerConfig.RegisterConfigFile("Logging/LoggingConfig.xml");

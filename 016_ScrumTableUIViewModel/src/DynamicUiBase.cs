@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Data;
-using Microsoft.Practices.Unity;
+using Unity;
 using ScrumTable.BL.DM.DataManagement;
 using ScrumTable.Config.ConfigManagement;
 using ScrumTable.Config.ElementManagement;

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using ScrumTable.Config.ConfigManagement;
 
 namespace ScrumTable.UI.ViewModel

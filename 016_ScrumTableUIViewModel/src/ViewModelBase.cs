@@ -6,7 +6,7 @@ namespace ScrumTable.UI.ViewModel
     using ScrumTable.Config.ElementManagement;
     using ScrumTable.UI.ViewModel.Controller;
     using ScrumTable.UI.ViewModel.Data;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using System.ComponentModel;
     using System.Windows;
 
@@ -117,7 +117,7 @@ namespace ScrumTable.UI.ViewModel
             {
                 // None means "not yet known", so while the controller also reports None, every
                 // read asks it again.
-                if (_currentTarget == NavigationTarget.None)
+                if (_currentTarget == NavigationTarget.Null)
                 {
                     _currentTarget = NaviController.CurrentTarget;
                 }

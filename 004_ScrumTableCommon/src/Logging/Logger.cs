@@ -6,9 +6,13 @@ namespace ScrumTable.Common.Logging
     /// <summary>
     /// Writes log messages of the category T through log4net.
     /// </summary>
-    public static class Logger<T>
+    public class Logger<T>
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(T));
+
+        protected Logger()
+        {
+        }
 
         public static void Debug(object message)
         {

@@ -29,5 +29,13 @@ namespace ScrumTable.Common.Text
             PreCondition.AssertNotNull(values, "values");
             return string.Join(separator, values.ToArray());
         }
+    
+        /// <summary>
+        /// Reads the enum value of the given name (case aside); false where there is none.
+        /// </summary>
+        public static bool TryParseEnum<T>(string value, out T result) where T : struct
+        {
+            return Enum.TryParse(value, true, out result) && Enum.IsDefined(typeof(T), result);
+        }
     }
 }

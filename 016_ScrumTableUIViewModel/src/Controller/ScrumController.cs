@@ -1,6 +1,6 @@
 using System;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using ScrumTable.Config.ConfigManagement;
 using ScrumTable.Config.ElementManagement;

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using ScrumTable.UI.ViewModel.Data;
 
 namespace ScrumTable.UI.ViewModel.Tools

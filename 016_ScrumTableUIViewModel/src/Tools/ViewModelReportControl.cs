@@ -3,7 +3,7 @@ using ScrumTable.Common.Collections;
 using ScrumTable.Config.ElementManagement;
 using ScrumTable.BL.DM.DataManagement;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
 using ScrumTable.UI.ViewModel.Data;
 
 namespace ScrumTable.UI.ViewModel.Tools

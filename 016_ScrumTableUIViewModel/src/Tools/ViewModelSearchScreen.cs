@@ -7,7 +7,7 @@ namespace ScrumTable.UI.ViewModel.Tools
     using System.Collections.ObjectModel;
     using System.Linq;
     using System.Windows.Threading;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Extension;
 
     /// <summary>

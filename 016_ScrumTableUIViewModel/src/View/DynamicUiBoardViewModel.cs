@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Microsoft.Practices.Unity;
+using Unity;
 using ScrumTable.BL.DM.DataManagement;
 using ScrumTable.Config.ElementManagement;
 

@@ -9,7 +9,7 @@ namespace ScrumTable.UI.ViewModel.View
     using System.ComponentModel;
     using System.Linq;
     using ScrumTable.BL.DM.DataManagement;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using ScrumTable.UI.ViewModel.Extension;
     using System.Windows.Data;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
 using ScrumTable.BL.DM.DataManagement;
 using ScrumTable.Common.Collections;
 using ScrumTable.UI.ViewModel.Data;

@@ -9,11 +9,10 @@ using ScrumTable.BL.DM.DataManagement;
 using System.Collections.ObjectModel;
 using ScrumTable.DL.Data.Common;
 using ScrumTable.Common.Collections;
-using Microsoft.Practices.Unity;
+using Unity;
 using ScrumTable.DL.Data;
 using ScrumTable.UI.ViewModel.Data;
 using System.Linq;
-using ScrumTable.DL.Data.Common.Schema;
 using ScrumTable.DL.Data.Common.Config.Schema;
 using ScrumTable.DL.Data.Common.Config.Driver;
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
 using ScrumTable.BL.DM.DataManagement;
 using ScrumTable.Config.ConfigManagement;
 using ScrumTable.Config.ElementManagement;

@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Win32;
 using ScrumTable.Config;
 using ScrumTable.Config.ConfigManagement;

@@ -233,7 +233,7 @@ namespace ScrumTable.UI.ViewModel.Tools.Toast
             if (viewModel != null)
             {
                 // First get a precondition Sync Error
-                var fieldError = viewModel.SynchronizationErrors.FirstOrDefault(x => x.FieldErrorReason != DomainSyncErrorReason.None);
+                var fieldError = viewModel.SynchronizationErrors.FirstOrDefault(x => x.FieldErrorReason != DomainSyncErrorReason.Unknown);
                 // This sets the grouping priority, which becomes the toast title. The first field
                 // error reason name comes first, then the message of the first other error, then
                 // "Others". For example, one item with two different field reasons is listed only
@@ -246,7 +246,7 @@ namespace ScrumTable.UI.ViewModel.Tools.Toast
                 else
                 {
                     var others = viewModel.SynchronizationErrors.FirstOrDefault(
-                        x => x.FieldErrorReason == DomainSyncErrorReason.None);
+                        x => x.FieldErrorReason == DomainSyncErrorReason.Unknown);
                     if (others != null)
                     {
                         this.AddErrorToList(others.Error.Message, viewModel);

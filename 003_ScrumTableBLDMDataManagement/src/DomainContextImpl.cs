@@ -188,10 +188,14 @@ namespace ScrumTable.BL.DM.DataManagement
             return TryGetObjectBy(idChain.Select(id => new Func<IDomainCollection, bool>(collection => collection.ContainsId(id))), idChain);
         }
 
+        /// <summary>
+        /// Releases the projects and the data context (its connection and saving) too.
+        /// </summary>
         protected override void ReleaseManagedResources()
         {
             Data.EndUpdate -= OnDataEndUpdate;
             ResetProjects();
+            Data.Dispose();
         }
 
         private DomainBase TryGetObjectBy(IEnumerable<Func<IDomainCollection, bool>> levels, IEnumerable<string> ids)

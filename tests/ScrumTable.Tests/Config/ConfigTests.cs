@@ -7,6 +7,7 @@ using ScrumTable.Config.ConfigManagement;
 using ScrumTable.Config.ElementManagement;
 using ScrumTable.Config.UserManagement;
 using ScrumTable.Tests.Domain;
+using ScrumTable.Tests.Local;
 using Xunit;
 
 namespace ScrumTable.Tests.Config
@@ -16,8 +17,15 @@ namespace ScrumTable.Tests.Config
     /// user's copies, which each test starts without.
     /// </summary>
     [Collection("Working folder")]
-    public class ConfigTests
+    public class ConfigTests : IDisposable
     {
+        private readonly LocalDriverTests _opened = new LocalDriverTests();
+
+        public void Dispose()
+        {
+            _opened.Dispose();
+        }
+
         public ConfigTests()
         {
             foreach (string file in new[] { "ScrumTableConfig.xml", "ElementConfig.xml", LoginAccountManager.FileName })

@@ -6,11 +6,13 @@ using Xunit;
 namespace ScrumTable.Tests.Domain
 {
     [Collection("Working folder")]
-    public class DomainRuleTests
+    public class DomainRuleTests : IDisposable
     {
-        public DomainRuleTests()
+        private readonly DomainTests _opened = new DomainTests();
+
+        public void Dispose()
         {
-            new DomainTests();
+            _opened.Dispose();
         }
 
         [Fact]

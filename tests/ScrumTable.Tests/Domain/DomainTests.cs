@@ -17,16 +17,18 @@ namespace ScrumTable.Tests.Domain
     /// The domain model on the Local driver's sample data, connected as the program connects it.
     /// </summary>
     [Collection("Working folder")]
-    public class DomainTests
+    public class DomainTests : IDisposable
     {
-        public DomainTests()
+        private readonly LocalDriverTests _local = new LocalDriverTests();
+
+        public void Dispose()
         {
-            new LocalDriverTests();
+            _local.Dispose();
         }
 
         internal static Project LoadProject()
         {
-            IDomainContext context = DomainContextFactory.Create(DataConnectionFactory.Create(LocalDriverTests.LocalDriver));
+            IDomainContext context = LocalDriverTests.Open(DomainContextFactory.Create(DataConnectionFactory.Create(LocalDriverTests.LocalDriver)));
             Exception error = new Exception("no callback");
             context.Connect(new SyncDataDispatcher(), new ConnectionInformationManager(new ConnectionInformation("Alice Meier", "")),
                 result => error = ((DataResult)result).Error, "localhost");

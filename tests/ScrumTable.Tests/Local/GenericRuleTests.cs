@@ -8,11 +8,13 @@ using Xunit;
 namespace ScrumTable.Tests.Local
 {
     [Collection("Working folder")]
-    public class GenericRuleTests
+    public class GenericRuleTests : IDisposable
     {
-        public GenericRuleTests()
+        private readonly LocalDriverTests _opened = new LocalDriverTests();
+
+        public void Dispose()
         {
-            new LocalDriverTests();
+            _opened.Dispose();
         }
 
         [Fact]

@@ -19,8 +19,10 @@ namespace ScrumTable.Tests.Local
     /// folder run one at a time.
     /// </summary>
     [Collection("Working folder")]
-    public class LocalDriverTests
+    public class LocalDriverTests : IDisposable
     {
+        private static readonly List<IDisposable> Opened = new List<IDisposable>();
+
         public LocalDriverTests()
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
@@ -31,6 +33,21 @@ namespace ScrumTable.Tests.Local
             }
         }
 
+        /// <summary>
+        /// Closes what a test opened, so no connection goes on saving into the next test's data.
+        /// </summary>
+        public void Dispose()
+        {
+            Opened.ForEach(opened => opened.Dispose());
+            Opened.Clear();
+        }
+
+        internal static T Open<T>(T toClose) where T : IDisposable
+        {
+            Opened.Add(toClose);
+            return toClose;
+        }
+
         internal static DataAssembly LocalDriver
         {
             get { return DataConnectionFactory.AvailableDataAssemblies.Single(driver => driver.Description == "Local XML file"); }
@@ -38,7 +55,7 @@ namespace ScrumTable.Tests.Local
 
         internal static IDataContext Connect(string moniker, out Exception error)
         {
-            IDataContext context = DataConnectionFactory.Create(LocalDriver);
+            IDataContext context = Open(DataConnectionFactory.Create(LocalDriver));
             Exception connectError = null;
             context.Connection.Connect(new ConnectionInformationManager(new ConnectionInformation("Alice Meier", "")),
                 result => connectError = ((DataResult)result).Error, moniker);

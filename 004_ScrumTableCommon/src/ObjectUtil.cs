@@ -16,7 +16,7 @@ namespace ScrumTable.Common
             return (T)ChangeType(value, typeof(T));
         }
 
-        public static object ChangeType(object value, Type type)
+        public static object ChangeType(this object value, Type type)
         {
             PreCondition.AssertNotNull(type, "type");
 

@@ -44,5 +44,33 @@ namespace ScrumTable.Common
             }
             return string.Join("&", parts.ToArray());
         }
+
+        /// <summary>
+        /// Appends the given path to the uri as its query, e.g. http://host/ReportServer and
+        /// /Reports/Project give http://host/ReportServer?/Reports/Project.
+        /// </summary>
+        public static Uri CombineQueryAsPath(Uri thisPtr, string path)
+        {
+            PreCondition.AssertNotNull(thisPtr, "thisPtr");
+            return thisPtr.ReplaceQuery(path);
+        }
+
+        /// <summary>
+        /// Replaces the query of the uri with the given one.
+        /// </summary>
+        public static Uri ReplaceQuery(this Uri thisPtr, string query)
+        {
+            PreCondition.AssertNotNull(thisPtr, "thisPtr");
+            return new Uri(thisPtr.GetLeftPart(UriPartial.Path) + "?" + (query ?? string.Empty).TrimStart('?'));
+        }
+
+        /// <summary>
+        /// Gets the unescaped query of the uri without its leading question mark.
+        /// </summary>
+        public static string GetQueryWithoutDelimiter(this Uri thisPtr)
+        {
+            PreCondition.AssertNotNull(thisPtr, "thisPtr");
+            return Uri.UnescapeDataString(thisPtr.Query.TrimStart('?'));
+        }
     }
 }

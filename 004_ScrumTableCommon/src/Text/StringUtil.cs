@@ -37,5 +37,23 @@ namespace ScrumTable.Common.Text
         {
             return Enum.TryParse(value, true, out result) && Enum.IsDefined(typeof(T), result);
         }
+
+        /// <summary>
+        /// Removes the given text from the end of the value, as often as it stands there.
+        /// </summary>
+        public static string TrimEnd(this string value, string toTrim)
+        {
+            PreCondition.AssertNotNull(value, "value");
+
+            if (string.IsNullOrEmpty(toTrim))
+            {
+                return value;
+            }
+            while (value.EndsWith(toTrim, StringComparison.Ordinal))
+            {
+                value = value.Substring(0, value.Length - toTrim.Length);
+            }
+            return value;
+        }
     }
 }

@@ -1,7 +1,6 @@
 using ScrumTable.DL.Data.Common;
 using ScrumTable.DL.Data.Common.Config.Driver;
 using ScrumTable.DL.Data.Common.Config.Schema;
-using ScrumTable.DL.Data.Common.Configuration;
 using ScrumTable.DL.Data.TFS.Bulk.Config.Driver;
 using ScrumTable.DL.Data.TFS.Bulk.Config.Schema;
 
@@ -23,7 +22,7 @@ namespace ScrumTable.DL.Data.TFS.Bulk
 		{
 			// The driver connects by collection URI; it needs no data file extension, hence the
 			// empty string below.
-			get { return DataSourceLinkFormat.CollectionUri; }
+			get { return DataSourceLinkFormat.Url; }
 		}
 
 		public string RequiredDataExtension

@@ -3,7 +3,6 @@ using ScrumTable.DL.Data.Common;
 using ScrumTable.DL.Data.Common.Config;
 using ScrumTable.DL.Data.Generic;
 using ScrumTable.DL.Data.Generic.Config.Driver;
-using ScrumTable.DL.Data.Generic.Provider;
 using ScrumTable.DL.Data.Generic.Services;
 using ScrumTable.DL.Data.TFS.Bulk.Config.Driver;
 using ScrumTable.DL.Data.TFS.Bulk.Services;

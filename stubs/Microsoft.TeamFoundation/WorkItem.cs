@@ -18,6 +18,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         internal const string TeamProject = "System.TeamProject";
         internal const string IterationPath = "System.IterationPath";
         internal const string IterationId = "System.IterationId";
+        internal const string History = "System.History";
+        internal const string ChangedDate = "System.ChangedDate";
     }
 
     public class Field
@@ -72,6 +74,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public bool IsValid { get { return Status == FieldStatus.Valid; } }
 
         internal void SetStored(object value) { _value = OriginalValue = value; }
+
+        internal void SetComputed(object value) { _value = value; }
     }
 
     public class FieldCollection : IEnumerable
@@ -161,12 +165,14 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             }
             Fields = new FieldCollection(_fields);
             Attachments = new AttachmentCollection();
+            WorkItemLinks = new WorkItemLinkCollection();
             foreach (Field field in _fields)
             {
                 if (field.FieldDefinition.DefaultValue != null) field.SetStored(field.FieldDefinition.Convert(field.FieldDefinition.DefaultValue));
             }
             Fields[CoreField.WorkItemType].SetStored(type.Name);
             Fields[CoreField.TeamProject].SetStored(type.Project.Name);
+            Fields[CoreField.IterationPath].SetStored(type.Project.Name);
             Fields[CoreField.State].OriginalValue = null;
             Fields[CoreField.State].SetStored(type.InitialStates.FirstOrDefault());
             Fields[CoreField.State].OriginalValue = null;
@@ -182,6 +188,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
 
         public AttachmentCollection Attachments { get; private set; }
 
+        public WorkItemLinkCollection WorkItemLinks { get; private set; }
+
         public int Id
         {
             get { return (int?)Fields[CoreField.Id].Value ?? 0; }
@@ -190,6 +198,38 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public int Rev
         {
             get { return (int?)Fields[CoreField.Rev].Value ?? 0; }
+        }
+
+        public int Revision { get { return Rev; } }
+
+        public DateTime ChangedDate
+        {
+            get { return (DateTime?)Fields[CoreField.ChangedDate].Value ?? DateTime.MinValue; }
+        }
+
+        /// <summary>The comment the next save adds to the work item's history.</summary>
+        public string History
+        {
+            get { return (string)Fields[CoreField.History].Value; }
+            set { Fields[CoreField.History].Value = value; }
+        }
+
+        /// <summary>The id of the iteration node; the project's id stands for the project's root iteration.</summary>
+        public int IterationId
+        {
+            get { return (int?)Fields[CoreField.IterationId].Value ?? Project.Id; }
+            set
+            {
+                Node node = Project.AllIterations.FirstOrDefault(n => n.Id == value);
+                if (node == null && value != Project.Id) throw new ArgumentException("TF26070: The iteration " + value + " does not exist in " + Project.Name + ".", "value");
+                Fields[CoreField.IterationPath].Value = (node == null) ? Project.Name : node.Path;
+                Fields[CoreField.IterationId].SetComputed(value);
+            }
+        }
+
+        /// <summary>Opens the work item for editing; the work items of this stand-in are always open.</summary>
+        public void PartialOpen()
+        {
         }
 
         public bool IsNew { get { return Id == 0; } }

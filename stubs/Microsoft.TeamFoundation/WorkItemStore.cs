@@ -28,6 +28,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             internal WorkItemType Type;
             internal IDictionary<string, object> Values;
             internal IList<Attachment> Attachments;
+            internal IList<WorkItemLink> Links;
         }
 
         private readonly IDictionary<int, StoredWorkItem> _items = new SortedDictionary<int, StoredWorkItem>();
@@ -38,15 +39,18 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         {
             Server = server;
             Projects = new ProjectCollection();
+            WorkItemLinkTypes = new WorkItemLinkTypeCollection();
         }
 
         internal TfsServer Server { get; private set; }
 
         public ProjectCollection Projects { get; private set; }
 
+        public WorkItemLinkTypeCollection WorkItemLinkTypes { get; private set; }
+
         public Project AddProject(string name)
         {
-            var project = new Project(this, Projects.Count + 1, name);
+            var project = new Project(this, Server.NextNodeId(), name);
             Projects.Add(project);
             return project;
         }
@@ -92,6 +96,17 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
                         errors.Add(new BatchSaveError(workItem, new ValidationException("TF237124: Work Item is not ready to save. Invalid field: " + ((Field)invalid[0]).ReferenceName)));
                         continue;
                     }
+                    WorkItemLink badLink = workItem.WorkItemLinks.Cast<WorkItemLink>().FirstOrDefault(link => !_items.ContainsKey(link.TargetId));
+                    if (badLink != null)
+                    {
+                        errors.Add(new BatchSaveError(workItem, new ValidationException("TF201036: The link target " + badLink.TargetId + " does not exist.")));
+                        continue;
+                    }
+                    if (workItem.WorkItemLinks.Cast<WorkItemLink>().Count(link => !link.LinkTypeEnd.IsForwardLink) > 1)
+                    {
+                        errors.Add(new BatchSaveError(workItem, new ValidationException("TF201036: A work item can have only one parent.")));
+                        continue;
+                    }
                     Store(workItem);
                 }
             }
@@ -118,15 +133,37 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             values[CoreField.Id] = id;
             values[CoreField.Rev] = workItem.Rev + 1;
             Node iteration = workItem.Project.AllIterations.FirstOrDefault(n => n.Path == (string)values[CoreField.IterationPath]);
-            values[CoreField.IterationId] = iteration == null ? (object)null : iteration.Id;
+            values[CoreField.IterationId] = (iteration == null) ? workItem.Project.Id : iteration.Id;
+            values[CoreField.ChangedDate] = DateTime.Now;
             var attachments = new List<Attachment>();
             foreach (Attachment attachment in workItem.Attachments)
             {
                 if (attachment.Uri == null) StoreFile(attachment);
                 attachments.Add(attachment);
             }
-            _items[id] = new StoredWorkItem { Type = workItem.Type, Values = values, Attachments = attachments };
+            IList<WorkItemLink> links = workItem.WorkItemLinks.ToList();
+            StoredWorkItem old;
+            IList<WorkItemLink> oldLinks = _items.TryGetValue(id, out old) ? old.Links : new List<WorkItemLink>();
+            foreach (WorkItemLink removed in oldLinks.Where(l => !links.Any(l.Matches)))
+            {
+                UpdateTarget(removed.TargetId, stored => stored.Links = stored.Links.Where(l => !l.Matches(new WorkItemLink(removed.LinkTypeEnd.OppositeEnd, id))).ToList());
+            }
+            foreach (WorkItemLink added in links.Where(l => !oldLinks.Any(l.Matches)))
+            {
+                UpdateTarget(added.TargetId, stored => stored.Links = stored.Links.Concat(new[] { new WorkItemLink(added.LinkTypeEnd.OppositeEnd, id) }).ToList());
+            }
+            _items[id] = new StoredWorkItem { Type = workItem.Type, Values = values, Attachments = attachments, Links = links };
             workItem.Stored(values);
+        }
+
+        /// <summary>Changes the links of a saved work item as the server does: with a new revision.</summary>
+        private void UpdateTarget(int id, Action<StoredWorkItem> update)
+        {
+            StoredWorkItem target = _items[id];
+            update(target);
+            target.Values = new Dictionary<string, object>(target.Values);
+            target.Values[CoreField.Rev] = (int)target.Values[CoreField.Rev] + 1;
+            target.Values[CoreField.ChangedDate] = DateTime.Now;
         }
 
         private void StoreFile(Attachment attachment)
@@ -137,7 +174,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             string path = Path.Combine(folder, attachment.Name);
             File.Copy(attachment.LocalPath, path);
             attachment.LastWriteTime = DateTime.Now;
-            attachment.Uri = new Uri(new Uri(path).AbsoluteUri + "?FileID=" + fileId + "&FileName=" + Uri.EscapeDataString(attachment.Name));
+            attachment.Uri = new Uri(Server.Uri.ToString().TrimEnd('/') + "/WorkItemTracking/v1.0/AttachFileHandler.ashx?FileID=" + fileId + "&FileName=" + Uri.EscapeDataString(attachment.Name));
         }
 
         private static WorkItem Open(StoredWorkItem stored)
@@ -145,6 +182,7 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             var workItem = new WorkItem(stored.Type);
             workItem.Stored(stored.Values);
             foreach (Attachment attachment in stored.Attachments) workItem.Attachments.Add(attachment);
+            foreach (WorkItemLink link in stored.Links) workItem.WorkItemLinks.Add(link);
             return workItem;
         }
     }

@@ -169,6 +169,8 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             new[] { "Title", "System.Title", "String" },
             new[] { "State", CoreField.State, "String" },
             new[] { "Iteration Path", CoreField.IterationPath, "TreePath" },
+            new[] { "History", CoreField.History, "History" },
+            new[] { "Changed Date", CoreField.ChangedDate, "DateTime", "READONLY" },
         };
 
         public string Name { get; private set; }

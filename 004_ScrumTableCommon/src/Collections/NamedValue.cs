@@ -3,9 +3,9 @@ namespace ScrumTable.Common.Collections
     /// <summary>
     /// A value and the name it is shown by, e.g. a report parameter's label and value.
     /// </summary>
-    public class NamedValue
+    public class NamedValue<T>
     {
-        public NamedValue(string name, string value)
+        public NamedValue(string name, T value)
         {
             Name = name;
             Value = value;
@@ -13,22 +13,32 @@ namespace ScrumTable.Common.Collections
 
         public string Name { get; private set; }
 
-        public string Value { get; private set; }
+        public T Value { get; private set; }
 
         public override bool Equals(object obj)
         {
-            NamedValue other = obj as NamedValue;
-            return other != null && other.Name == Name && other.Value == Value;
+            NamedValue<T> other = obj as NamedValue<T>;
+            return other != null && other.Name == Name && Equals(other.Value, Value);
         }
 
         public override int GetHashCode()
         {
-            return (Name ?? string.Empty).GetHashCode() ^ (Value ?? string.Empty).GetHashCode();
+            return (Name ?? string.Empty).GetHashCode() ^ (Value == null ? 0 : Value.GetHashCode());
         }
 
         public override string ToString()
         {
-            return Name ?? Value;
+            return Name ?? (Value == null ? null : Value.ToString());
+        }
+    }
+
+    /// <summary>
+    /// A text value and the name it is shown by.
+    /// </summary>
+    public class NamedValue : NamedValue<string>
+    {
+        public NamedValue(string name, string value) : base(name, value)
+        {
         }
     }
 }

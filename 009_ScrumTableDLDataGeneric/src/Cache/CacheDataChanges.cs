@@ -42,6 +42,14 @@ namespace ScrumTable.DL.Data.Generic.Cache
 
         public CacheIdentityStore Identities { get; private set; }
 
+        /// <summary>
+        /// Makes the unique ids of elements the identity store does not know yet.
+        /// </summary>
+        public Func<string> IdentitiesIdGenerator
+        {
+            get { return CacheElementFactory.NewUniqueId; }
+        }
+
         public DateTime LastSaveTime { get; set; }
 
         public int ChangedElementCount

@@ -51,7 +51,7 @@ namespace ScrumTable.DL.Data.Generic.Cache
 
         public CacheAttachment CreateAttachment(string name, int id, string description, Uri uri)
         {
-            return new CacheAttachment(ToUniqueId(id), id, name, description, uri);
+            return new CacheAttachment(ToUniqueId<CacheAttachment>(id), id, name, description, uri);
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace ScrumTable.DL.Data.Generic.Cache
         public CacheWorkItem CreateWorkItem(CacheWorkItemType type, int id, string name, int revision, int iterationId, string state, string description, string assignedMember,
             IDictionary<string, object> values, IEnumerable<CacheWorkItemLink> parentLinks, IEnumerable<CacheWorkItemLink> childLinks, IEnumerable<CacheAttachment> attachments, IEnumerable<CacheWorkItemRevision> revisions)
         {
-            return new CacheWorkItem(ToUniqueId(id), type, id, name, revision, iterationId, state, description, assignedMember, values, parentLinks, childLinks, attachments, revisions);
+            return new CacheWorkItem(ToUniqueId<CacheWorkItem>(id), type, id, name, revision, iterationId, state, description, assignedMember, values, parentLinks, childLinks, attachments, revisions);
         }
 
         /// <summary>
@@ -121,7 +121,9 @@ namespace ScrumTable.DL.Data.Generic.Cache
         /// </summary>
         public CacheFieldDefinition CreateFieldDefinition(SchemaBase schema)
         {
-            return CreateFieldDefinition(-1, schema.SchemaDisplayName, schema, DataTypeConverter.TryToDataType(schema.SchemaType), schema.SchemaAllowedValues, schema.SchemaDefaultValue);
+            CacheFieldDefinition field = CreateFieldDefinition(-1, schema.SchemaDisplayName, schema, DataTypeConverter.TryToDataType(schema.SchemaType), schema.SchemaAllowedValues, schema.SchemaDefaultValue);
+            field.IsSchemaInjected = true;
+            return field;
         }
 
         public CacheFieldDefinition CreateFieldDefinition(string displayName, SchemaBase schema, DataType dataType, IEnumerable allowedValues, object defaultValue)
@@ -139,12 +141,20 @@ namespace ScrumTable.DL.Data.Generic.Cache
             return new CacheFieldDefinition<T>(NewUniqueId(), name, displayName, dataType, defaultValue, allowedValues, suggestedValues);
         }
 
+        /// <summary>
+        /// The unique id of an element of type T with the given back-end id.
+        /// </summary>
+        protected virtual string ToUniqueId<T>(int id)
+        {
+            return ToUniqueId(id);
+        }
+
         private static string ToUniqueId(int id)
         {
             return (id < 0) ? NewUniqueId() : id.ToString(CultureInfo.InvariantCulture);
         }
 
-        private static string NewUniqueId()
+        internal static string NewUniqueId()
         {
             return Guid.NewGuid().ToString();
         }

@@ -45,6 +45,11 @@ namespace ScrumTable.DL.Data.Generic.Cache
 
         public object DefaultValue { get; private set; }
 
+        /// <summary>
+        /// True for a field that only the schema describes, which the back end does not hold.
+        /// </summary>
+        public bool IsSchemaInjected { get; internal set; }
+
 
         private static ICollection<object> ToList(IEnumerable values)
         {

@@ -40,6 +40,55 @@ namespace ScrumTable.DL.Data.Generic.Cache
     {
         private readonly Dictionary<string, Dictionary<string, ICacheIdentity>> _identities = new Dictionary<string, Dictionary<string, ICacheIdentity>>();
 
+        /// <summary>
+        /// A copy of the store that can be changed without changing this one.
+        /// </summary>
+        public CacheIdentityStore ToWriteable()
+        {
+            CacheIdentityStore copy = new CacheIdentityStore();
+            foreach (KeyValuePair<string, Dictionary<string, ICacheIdentity>> category in _identities)
+            {
+                copy._identities[category.Key] = new Dictionary<string, ICacheIdentity>(category.Value);
+            }
+            return copy;
+        }
+
+        /// <summary>
+        /// Stores the identity under the given unique id, in the category it names.
+        /// </summary>
+        public void SetByType(string uniqueId, ICacheIdentity identity)
+        {
+            PreCondition.AssertNotNull(identity, "identity");
+            this[identity.Category, uniqueId] = identity;
+        }
+
+        /// <summary>
+        /// Whether an element of type T with the given back-end id is known.
+        /// </summary>
+        public bool ContainsKey<T>(int id)
+        {
+            return GetByType<T>(id) != null;
+        }
+
+        /// <summary>
+        /// The identity of the element of type T with the given back-end id, or null.
+        /// </summary>
+        public ICacheIdentity GetByType<T>(int id)
+        {
+            return GetAllByType<T>().FirstOrDefault(identity => identity.Id == id);
+        }
+
+        /// <summary>
+        /// The identities of all elements of type T.
+        /// </summary>
+        public IEnumerable<ICacheIdentity> GetAllByType<T>()
+        {
+            Dictionary<string, ICacheIdentity> byUniqueId;
+            return _identities.TryGetValue(CacheElementFactory.GetCategoryByType(typeof(T)), out byUniqueId)
+                ? byUniqueId.Values.ToList()
+                : new List<ICacheIdentity>();
+        }
+
         public ICacheIdentity this[string category, string uniqueId]
         {
             get

@@ -54,6 +54,15 @@ namespace ScrumTable.DL.Data.Generic.Cache
 
         public CacheWorkItemType Type { get; private set; }
 
+        /// <summary>
+        /// The settings of the work item changed since it was loaded; the cache keeps no
+        /// per-item settings, so there are none.
+        /// </summary>
+        public IDictionary<string, ICollection<object>> ChangedSettings
+        {
+            get { return new Dictionary<string, ICollection<object>>(); }
+        }
+
         public IEnumerable<CacheWorkItemRevision> Revisions
         {
             get { return _revisions; }
@@ -107,7 +116,7 @@ namespace ScrumTable.DL.Data.Generic.Cache
             }
         }
 
-        internal int IterationId
+        public int IterationId
         {
             get { return Values.TryGetTrackedValue<int>(CacheWorkItemType.IterationIdFieldName); }
         }

@@ -21,7 +21,13 @@ namespace ScrumTable.DL.Data.Generic.Cache
     {
         Unmodified,
         New,
-        Removed
+        Removed,
+
+        /// <summary>The name the TFS driver gives a new entry.</summary>
+        Created = New,
+
+        /// <summary>The name the TFS driver gives a removed link.</summary>
+        Changed = Removed
     }
 
     public enum CacheElementListChangeAction
@@ -41,7 +47,16 @@ namespace ScrumTable.DL.Data.Generic.Cache
         Saved,
         Deleted,
         Updated,
-        Error
+        Error,
+
+        /// <summary>The name the TFS driver gives an element reloaded from the back end.</summary>
+        Changed = Updated,
+
+        /// <summary>The name the TFS driver gives a saved iteration.</summary>
+        Succeeded = Saved,
+
+        /// <summary>The name the TFS driver gives an iteration it could not save.</summary>
+        Failed = Error
     }
 
     /// <summary>

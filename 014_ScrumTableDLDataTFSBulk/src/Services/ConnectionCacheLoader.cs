@@ -141,10 +141,10 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Services
         {
             IList<CacheMember> result = new List<CacheMember>();
 
-            double count = 0;
+            int count = 0;
             foreach (TeamFoundationIdentity identity in QueryMembers(MemberLoader.GetMembers(GetAssignedToValues(project))))
             {
-                // Member ids start at 1 and come from a running double counter. Team names are
+                // Member ids start at 1 and come from a running counter. Team names are
                 // attached only for members that appear in some team; others get null. The flag
                 // marks identities that are one of the configured accounts.
                 result.Add(dataContext.ElementFactory.CreateMember(++count, identity.DisplayName, identity.GetAttribute(IdentityAttributeTags.MailAddress, String.Empty), identity.GetAttribute(IdentityAttributeTags.AccountName, String.Empty), identity.GetAttribute(IdentityAttributeTags.Domain, String.Empty), identity.GetUniqueId(), _connectionCtx.Contains(identity.GetUniqueId()), memberByTeamIdx.ContainsKey(identity.GetUniqueId()) ? memberByTeamIdx[identity.GetUniqueId()].Right : null));
@@ -395,8 +395,8 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Services
 
             TfsWiTypeReader typeReader = new TfsWiTypeReader(wiTypeInfo.WiType);
             // If the schema does not set IsStrictWorkflow, the workflow is treated as strict
-            // (default true). The allowed values of the state field become the workflow's states.
-            CacheWorkflow workflow = dataContext.ElementFactory.CreateWorkflow(LoadTransitions(dataContext, typeReader), wiTypeInfo.TypeSchema["State"], wiTypeInfo.TypeSchema.TryGetProperty<bool>(StrictWorkflowSchemaAttribute, true), wiTypeInfo.WiType.FieldDefinitions[wiTypeInfo.TypeSchema["State"].SchemaMappedName].AllowedValues.Convert<string>());
+            // (default true).
+            CacheWorkflow workflow = dataContext.ElementFactory.CreateWorkflow(LoadTransitions(dataContext, typeReader), wiTypeInfo.TypeSchema["State"], wiTypeInfo.TypeSchema.TryGetProperty<bool>(StrictWorkflowSchemaAttribute, true));
             IList<CacheFieldDefinition> fieldDefinitions = LoadFieldDefs(dataContext, wiTypeInfo.TypeSchema, wiTypeInfo.WiType.FieldDefinitions, typeReader, workflow);
             if (fieldDefinitions != null)
             {
@@ -475,7 +475,7 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Services
             Type fieldType = fieldDataType.ToClassType();
             // The workflow's state field takes the workflow transition start as its default. Every
             // other field takes the type's default value, converted to the field's class type.
-            if (fieldSchema == workflow.FieldSchema)
+            if (fieldSchema == workflow.StateSchema)
             {
                 return dataContext.ElementFactory.CreateFieldDefinition(def.Id, def.Name, fieldSchema, fieldDataType, def.AllowedValues.Convert(value => ObjectUtil.ChangeType(value, fieldType)), workflow.TransitionStart);
             }

@@ -187,6 +187,7 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Services {
             Action<Exception> cacheImport = e => {
                 if (e == null) { //Das beim letzten Call ausgelöste Callback war erfolgreich -> Import initiieren
                     context.CacheProject.ImportData(context.LoadedIterations, context.LoadedReports, context.LoadedWorkItems);
+                    context.CacheContext.CurrentProject = context.CacheProject;
                 }
                 _importMonitor.ReportProgress(ProjectLoadPart, ProjectLoadPartsTotal, ProjectLoadPartsTotal);
                 _importMonitor.EndSubProgress(ProjectLoadPart, e);

@@ -1,5 +1,6 @@
 using ScrumTable.DL.Data.Generic.Cache;
 using ScrumTable.DL.Data.TFS.Services.Reporting;
+using ReportService = ScrumTable.DL.Data.TFS.Services.Reporting.ReportService;
 
 namespace ScrumTable.DL.Data.TFS.Bulk.Services
 {

@@ -7,6 +7,7 @@ using ScrumTable.Common.Data;
 using ScrumTable.DL.Data.Generic;
 using ScrumTable.DL.Data.Generic.Cache;
 using ScrumTable.DL.Data.TFS.Services.Reporting;
+using ReportService = ScrumTable.DL.Data.TFS.Services.Reporting.ReportService;
 
 namespace ScrumTable.DL.Data.TFS.Bulk.Services
 {

@@ -41,7 +41,7 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Services
                 foreach (ICacheTrackedDictionaryBucket bucket in changedElement.ChangedValues)
                 {
                     // A later bucket with the same name overwrites the earlier entry.
-                    Values[bucket.Name] = toTrace.TryGetValue<object>(bucket.Name);
+                    Values[bucket.Name] = toTrace.TryGetValue<object>(bucket.Name, null);
                 }
             }
         }

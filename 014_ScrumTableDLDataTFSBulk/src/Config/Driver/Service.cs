@@ -3,7 +3,6 @@ using ScrumTable.Common;
 using ScrumTable.Common.Config.Xml;
 using ScrumTable.DL.Data.Common;
 using ScrumTable.DL.Data.Common.Config.Driver;
-using ScrumTable.DL.Data.Common.Configuration;
 
 namespace ScrumTable.DL.Data.TFS.Bulk.Config.Driver
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ScrumTable.Common;
 using ScrumTable.Common.Monitoring;
 using ScrumTable.DL.Data.Schema.ScrumTableV1;
-using ScrumTable.DL.Data.TFS.Bulk.Services.IterationQuerying;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 
 namespace ScrumTable.DL.Data.TFS.Bulk.Services.IterationHandling

@@ -66,7 +66,7 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Services.IterationHandling
             {
                 // Only the start and end dates are sent, keyed by the back end id; other changes
                 // to the iteration are not saved here.
-                tfsContext.StructureService.SetIterationDates(iterBucket.Element.BackEndId, iterBucket.Element.StartDate, iterBucket.Element.EndDate);
+                tfsContext.StructureService.SetIterationDates(iterBucket.Element.BackEndId, iterBucket.Element.StartTime, iterBucket.Element.EndTime);
                 return true;
             }
             catch (System.Exception exc)

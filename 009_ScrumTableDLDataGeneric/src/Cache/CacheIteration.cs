@@ -14,6 +14,7 @@ namespace ScrumTable.DL.Data.Generic.Cache
             : base(uniqueId, id, name ?? string.Empty, -1, orderIndex)
         {
             Path = path ?? string.Empty;
+            BackEndId = uniqueId;
             Values.SetTrackedValue(StartTimePropertyName, default(DateTime), startTime);
             Values.SetTrackedValue(EndTimePropertyName, default(DateTime), endTime);
         }

@@ -28,7 +28,8 @@ namespace ScrumTable.Tests.Tfs
             + "<TRANSITION from='' to='Active'/><TRANSITION from='Active' to='Resolved'/><TRANSITION from='Resolved' to='Closed'/><TRANSITION from='Closed' to='Active'/>"
             + "</TRANSITIONS></WORKFLOW>";
 
-        private const string CommonFields = "<FIELD name='Description' refname='System.Description' type='Html'/>"
+        private const string CommonFields = "<FIELD name='Title' refname='System.Title' type='String'><REQUIRED/></FIELD>"
+            + "<FIELD name='Description' refname='System.Description' type='Html'/>"
             + "<FIELD name='Assigned To' refname='System.AssignedTo' type='String'><ALLOWEDVALUES><LISTITEM value='Jane Doe'/><LISTITEM value='John Roe'/></ALLOWEDVALUES></FIELD>"
             + "<FIELD name='Stack Rank' refname='Microsoft.VSTS.Common.StackRank' type='Double'/>";
 
@@ -214,6 +215,30 @@ namespace ScrumTable.Tests.Tfs
             Assert.Equal(0.5, tasks["Check the PIN"]["RemainingWork"]);
             Assert.Equal("Active", tasks["Write the help text"]["State"]);
             Assert.Equal(2, reloaded.Storage[schema.TaskSchema].GetAll().Single().Value.Count);
+        }
+
+        [Fact]
+        public void SprintDatesAreSavedAndAnEmptyTitleTheServerRequiresComesBackAsASyncError()
+        {
+            var dispatcher = new PumpDispatcher();
+            IDataContext context = ConnectAndLoad(dispatcher);
+            ScrumTableV1Schema schema = context.Schema;
+            var errors = new List<IDataSyncError>();
+            UpdateEndEventHandler onEndUpdate = (sender, e) => errors.AddRange(e.Errors);
+            context.EndUpdate += onEndUpdate;
+            ByName(context, schema.IterationSchema)["Sprint 1"]["EndTime"] = new DateTime(2026, 12, 21);
+            ByName(context, schema.TaskSchema)["Check the PIN"]["Name"] = string.Empty;
+
+            ICancellableDataResult saved = null;
+            context.ExportData(result => saved = (ICancellableDataResult)result);
+            dispatcher.RunUntil(() => saved != null);
+
+            Assert.False(saved.DataAccepted);
+            Assert.Equal(DataSyncErrorReason.Empty, errors.Single().ErrorInfo.Single().FieldErrorReason);
+            Assert.Equal("Check the PIN", _server.WorkItemStore.GetWorkItem(_task.Id).Title);
+            IDataContext reloaded = ConnectAndLoad(new PumpDispatcher());
+            Assert.Equal(new DateTime(2026, 12, 21), ByName(reloaded, schema.IterationSchema)["Sprint 1"]["EndTime"]);
+            GC.KeepAlive(onEndUpdate);
         }
 
         [Fact]

@@ -196,6 +196,11 @@ namespace ScrumTable.Tests.Tfs
             KeyValuePair<ValueChain<string>, ICollection<IDataObject>> storyTasks = context.Storage[schema.TaskSchema].GetAll().Single();
             IDataObject newTask = context.Storage[schema.TaskSchema].Insert(storyTasks.Key);
             newTask["Name"] = "Write the help text";
+            string sketch = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllText(sketch, "sketch");
+            IDataObject attachment = context.Storage[schema.AttachmentSchema].Insert(storyTasks.Key);
+            attachment["Name"] = "Sketch.png";
+            attachment["Uri"] = new Uri(sketch);
 
             ICancellableDataResult saved = null;
             context.ExportData(result => saved = (ICancellableDataResult)result);
@@ -207,6 +212,7 @@ namespace ScrumTable.Tests.Tfs
             Assert.Equal(0.5, serverTask.Fields["Microsoft.VSTS.Scheduling.RemainingWork"].Value);
             WorkItem serverNewTask = _server.WorkItemStore.Query("SELECT [System.Id] FROM WorkItems WHERE [System.Title] = 'Write the help text'").Cast<WorkItem>().Single();
             Assert.Equal(_story.Id, serverNewTask.WorkItemLinks.Cast<WorkItemLink>().Single().TargetId);
+            Assert.Equal("Sketch.png", _server.WorkItemStore.GetWorkItem(_story.Id).Attachments[0].Name);
 
             var reloadDispatcher = new PumpDispatcher();
             IDataContext reloaded = ConnectAndLoad(reloadDispatcher);
@@ -215,6 +221,9 @@ namespace ScrumTable.Tests.Tfs
             Assert.Equal(0.5, tasks["Check the PIN"]["RemainingWork"]);
             Assert.Equal("Active", tasks["Write the help text"]["State"]);
             Assert.Equal(2, reloaded.Storage[schema.TaskSchema].GetAll().Single().Value.Count);
+            IDataObject reloadedAttachment = reloaded.Storage[schema.AttachmentSchema].GetAll().Single().Value.Single();
+            Assert.Equal("Sketch.png", reloadedAttachment["Name"]);
+            Assert.Contains("FileID=", ((Uri)reloadedAttachment["Uri"]).Query);
         }
 
         [Fact]

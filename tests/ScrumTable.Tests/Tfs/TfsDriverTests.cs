@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Microsoft.TeamFoundation;
+using Microsoft.TeamFoundation.Server;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using ScrumTable.Common.Collections;
 using ScrumTable.Common.Monitoring;
@@ -161,10 +162,26 @@ namespace ScrumTable.Tests.Tfs
         }
 
         [Fact]
-        public void LoadingTheCollectionGivesTheProjectWithItsSprintMembersAndWorkItems()
+        public void LoadingTheCollectionGivesTheProjectWithItsSprintMembersWorkItemsAndReports()
         {
-            IDataContext context = ConnectAndLoad(new PumpDispatcher());
+            var freePort = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            freePort.Start();
+            int port = ((System.Net.IPEndPoint)freePort.LocalEndpoint).Port;
+            freePort.Stop();
+            using (var reportServer = new ReportServer.ReportServerStandIn(port))
+            {
+                reportServer.AddReport("/TfsReports/Scrum/Burndown", new ReportServer.ReportParameterInfo("Sprint", "Sprint", "String", "Sprint 1", "Sprint 1", "Sprint 2"));
+                _server.RegistrationEntries.Add(new RegistrationEntry("Reports", new[] { new ServiceInterface("ReportWebServiceUrl", reportServer.ServiceUri.ToString()) }));
+                _server.RegistrationEntries.Add(new RegistrationEntry("TeamProjects", new[] { new ServiceInterface("Scrum:ReportFolder", "/TfsReports/Scrum") }));
+                AssertLoaded(ConnectAndLoad(new PumpDispatcher()), reportServer.BaseUri);
+            }
+        }
+
+        private void AssertLoaded(IDataContext context, Uri reportServer)
+        {
             ScrumTableV1Schema schema = context.Schema;
+            IDataObject report = ByName(context, schema.ReportSchema)["Burndown"];
+            Assert.Equal(reportServer.ToString().TrimEnd('/') + "?/TfsReports/Scrum/Burndown", report["FullPath"].ToString());
 
             Assert.Equal("Scrum", context.Storage[schema.ProjectSchema].GetAll(ValueChain<string>.Empty).Single()["Name"]);
             IDataObject sprint = ByName(context, schema.IterationSchema).Values.Single();

@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Surface;
 using Microsoft.Surface.Presentation.Controls;
 using ScrumTable.BL.DM.DataManagement;

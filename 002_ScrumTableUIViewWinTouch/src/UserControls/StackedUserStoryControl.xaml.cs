@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Microsoft.Surface.Presentation;
-using Microsoft.Surface.Presentation.Palettes;
 using ScrumTable.BL.DM.DataManagement;
 using ScrumTable.Common.Unity;
 using ScrumTable.UI.View.Controls;

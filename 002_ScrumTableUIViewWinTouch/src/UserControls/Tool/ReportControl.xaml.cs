@@ -4,7 +4,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
 	using System.Windows;
 	using System.Windows.Input;
 	using Config.ElementManagement;
-	using Microsoft.Practices.Unity;
+	using Unity;
 	using Microsoft.Surface.Presentation.Controls;
 	using UI.View.Util;
 	using UI.ViewModel.Tools;

@@ -21,7 +21,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
     {
         public Dictionary<string, NamedValue> SelectedValues { get; set; }
 
-        [Microsoft.Practices.Unity.Dependency]
+        [Unity.Dependency]
         public ViewModelReportSelector Model
         {
             get

@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Surface.Presentation.Controls;
 using ScrumTable.Config.ElementManagement;
 using ScrumTable.UI.View.WinTouch.UserControls.View;

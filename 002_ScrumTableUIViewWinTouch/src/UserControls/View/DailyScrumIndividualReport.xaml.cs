@@ -4,7 +4,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Surface.Presentation;
 using Microsoft.Surface.Presentation.Controls;
 using ScrumTable.BL.DM.DataManagement;

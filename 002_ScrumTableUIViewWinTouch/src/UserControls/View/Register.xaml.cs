@@ -12,7 +12,7 @@ using ScrumTable.DL.Data;
 using ScrumTable.UI.View.Util;
 using ScrumTable.UI.ViewModel.Data;
 using ScrumTable.UI.ViewModel.View;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Linq;
 using ScrumTable.UI.View.Localization;

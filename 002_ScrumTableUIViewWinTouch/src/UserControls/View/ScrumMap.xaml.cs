@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Surface.Presentation.Controls;
 using ScrumTable.UI.ViewModel.Controller;
 using ScrumTable.UI.ViewModel.View;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Microsoft.Practices.Unity;
+using Unity;
 using ScrumTable.UI.ViewModel;
 using ScrumTable.UI.ViewModel.View;
 using ScrumTable.Config.ElementManagement;

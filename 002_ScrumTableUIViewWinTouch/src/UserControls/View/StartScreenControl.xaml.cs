@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Microsoft.Practices.Unity;
+using Unity;
 using ScrumTable.Common.Logging;
 using ScrumTable.UI.ViewModel;
 using ScrumTable.UI.ViewModel.Controller;

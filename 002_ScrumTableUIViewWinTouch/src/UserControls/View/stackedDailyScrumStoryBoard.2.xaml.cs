@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Surface.Presentation;
 using ScrumTable.BL.DM.DataManagement;
 using ScrumTable.BL.DM.Repository;

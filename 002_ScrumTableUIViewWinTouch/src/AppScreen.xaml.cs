@@ -71,7 +71,7 @@ namespace ScrumTable.UI.View.WinTouch
 				value.LoggedIn += OnLoggedIn;
 				// The handlers are subscribed before GoTo, so the ChangedView raised for the start
 				// screen is already handled. Each assignment adds another set of handlers.
-				value.GoTo(NavigationTarget.StartScreen);
+				value.GoTo(NavigationTarget.StartView);
 			}
 		}
 
@@ -385,7 +385,7 @@ namespace ScrumTable.UI.View.WinTouch
 		{
 			// The window closes only from the start screen. On any other screen the close is
 			// cancelled and the session data is disconnected instead.
-			e.Cancel = (Container.Resolve<ScrumController>().CurrentTarget != NavigationTarget.StartScreen);
+			e.Cancel = (Container.Resolve<ScrumController>().CurrentTarget != NavigationTarget.StartView);
 			if (e.Cancel)
 				Container.Resolve<ScrumViewModelData>().Disconnect(true);
 			base.OnClosing(e);
@@ -658,7 +658,7 @@ namespace ScrumTable.UI.View.WinTouch
 				ShowTargetInCurrentSplitControl(e);
 			}
             // Every target except the start screen is stored as the account's last used screen.
-            if (e.Target != NavigationTarget.StartScreen)
+            if (e.Target != NavigationTarget.StartView)
                 Container.Resolve<LoginAccountManager>().CurrentLoginAccount.LastUsedScreen = (e.Target).ToString();
 		}
 
@@ -683,7 +683,7 @@ namespace ScrumTable.UI.View.WinTouch
 		{
 			Logger<NavigationLogger>.InfoFormat(Properties.Resources.LogStartScrViewChange, target);
 
-			if (target == NavigationTarget.StartScreen)
+			if (target == NavigationTarget.StartView)
 			{
 				RemoveAllDataItems();
 				return Container.Resolve<StartScreenControl>();
@@ -702,7 +702,7 @@ namespace ScrumTable.UI.View.WinTouch
 				{
 					foreach (var c in meetingEntry.Children)
 					{
-						if (c.NavigatonTarget != NavigationTarget.None)
+						if (c.NavigatonTarget != NavigationTarget.Null)
 							screens.Add(c.NavigatonTarget, GetControlForTarget(c.NavigatonTarget));
 					}
 				}
@@ -722,31 +722,31 @@ namespace ScrumTable.UI.View.WinTouch
 			{
 				#region Registration
 
-				case NavigationTarget.PlayerRegistration:
-				case NavigationTarget.ProductOwnerRegistration:
+				case NavigationTarget.RegisterView:
+				case NavigationTarget.RegisterViewNoWizard:
 					return Container.Resolve<Register>();
 
 				#endregion
 
 				#region Options
 
-				case NavigationTarget.ConfigEditScreen:
-				case NavigationTarget.ConfigOverview:
+				case NavigationTarget.SettingConfig:
+				case NavigationTarget.SettingConfigNoWizard:
 					return Container.Resolve<ConfigSetting>();
 
 				#endregion
 
 				#region Member Settings
 
-				case NavigationTarget.AllTeamMembers:
-				case NavigationTarget.AddTeamMember:
+				case NavigationTarget.TeamMemberSettings:
+				case NavigationTarget.TeamMemberSettingsNoWizard:
 					return Container.Resolve<MemberSetting>();
 				#endregion
 
 				#region Project Settings
 
-				case NavigationTarget.ProjectOverview:
-				case NavigationTarget.ProjectEdit:
+				case NavigationTarget.ProjectConfig:
+				case NavigationTarget.ProjectConfigNoWizard:
 					return Container.Resolve<ProjectSetting>();
 
 				#endregion
@@ -758,26 +758,26 @@ namespace ScrumTable.UI.View.WinTouch
 
 				#region User Stories
 
-				case NavigationTarget.ProjectPlanning_UserStories:
+				case NavigationTarget.ProjectPlanningUserStories:
 					return Container.Resolve<ProjectPlanningUserStories>();
 
 				#endregion
 
 				#region Estimation
 
-				case NavigationTarget.ProjectPlanning_PlanningPoker:
+				case NavigationTarget.ProjectPlanningScrumPoker:
 					return Container.Resolve<ProjectPlanningScrumPoker>();
 					
 				#endregion
 
 				#region Iterations
 
-				case NavigationTarget.ProjectPlanning_Iterations:
+				case NavigationTarget.ProjectPlanningIterations:
 					return Container.Resolve<ProjectPlanningIterations>();
 
 				#endregion
 
-				case NavigationTarget.SprintPlanning_Task:
+				case NavigationTarget.SprintPlanningTask:
 					return Container.Resolve<SprintPlanningTask>();
 
 				#region Scrumscreens
@@ -785,21 +785,21 @@ namespace ScrumTable.UI.View.WinTouch
 
 				// ScrumScreen3 and ScrumScreen4 use the same control type and differ only in the
 				// element configuration, which is looked up by the target's name.
-				case NavigationTarget.ScrumScreen1:
+				case NavigationTarget.DailyScrumIndividualReport:
 					var rw = Container.Resolve<DailyScrumIndividualReport>();
-					rw.Config = this.ElementManager.GetTargetConfig(NavigationTarget.ScrumScreen1.ToString());
+					rw.Config = this.ElementManager.GetTargetConfig(NavigationTarget.DailyScrumIndividualReport.ToString());
 					return rw;
-				case NavigationTarget.ScrumScreen2:
+				case NavigationTarget.DailyScrumStoryBoard:
 					var ts = Container.Resolve<StackedDailyScrumStoryBoard>();
-					ts.Config = this.ElementManager.GetTargetConfig(NavigationTarget.ScrumScreen2.ToString());
+					ts.Config = this.ElementManager.GetTargetConfig(NavigationTarget.DailyScrumStoryBoard.ToString());
 					return ts;
-				case NavigationTarget.ScrumScreen3:
+				case NavigationTarget.DailyScrumTaskBoard:
 					var ds = Container.Resolve<DynamicBoard>();
-					ds.Config = this.ElementManager.GetTargetConfig(NavigationTarget.ScrumScreen3.ToString());
+					ds.Config = this.ElementManager.GetTargetConfig(NavigationTarget.DailyScrumTaskBoard.ToString());
 					return ds;
-				case NavigationTarget.ScrumScreen4:
+				case NavigationTarget.DailyScrumBoard:
 					var dt = Container.Resolve<DynamicBoard>();
-					dt.Config = this.ElementManager.GetTargetConfig(NavigationTarget.ScrumScreen4.ToString());
+					dt.Config = this.ElementManager.GetTargetConfig(NavigationTarget.DailyScrumBoard.ToString());
 					return dt;
 
 				#endregion

@@ -83,7 +83,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
         {
             get
             {
-                var targetConfig = ElementManager.GetTargetConfig(NavigationTarget.BoardBugTask.ToString());
+                var targetConfig = ElementManager.GetTargetConfig(NavigationTarget.DailyScrumTaskBoard.ToString());
                 return ElementManager.GetStates(targetConfig);
             }
         }

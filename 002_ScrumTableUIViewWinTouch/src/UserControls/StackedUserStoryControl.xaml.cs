@@ -361,8 +361,8 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
         /// <param name="e">The <see cref="SurfaceDragDropEventArgs"/> instance containing the event data.</param>
         private void OnDrop(object sender, SurfaceDragDropEventArgs e)
         {
-            // Only a Possible result is accepted. The item keeps its current state otherwise.
-            if (CanDrop(e.Cursor.Data) != CanDropResult.Possible)
+            // Only a CanDrop result is accepted. The item keeps its current state otherwise.
+            if (CanDrop(e.Cursor.Data) != CanDropResult.CanDrop)
             {
                 return;
             }
@@ -493,7 +493,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
         public CanDropResult CanDrop(object objectToDrop)
         {
             // The three results are combined with bitwise OR. OnDrop proceeds only when the
-            // combination equals Possible exactly.
+            // combination equals CanDrop exactly.
             return BugViewModel.CanChangeState(objectToDrop, StoryState) |
                    UserStoryViewModel.CanChangeState(objectToDrop, StoryState) |
                    TaskViewModel.CanChangeState(objectToDrop, StoryState);

@@ -39,7 +39,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Menu
 		private void OnDropHandler(object sender, SurfaceDragDropEventArgs args)
 		{
 			// The item's state changes only on a Yes answer; any other result leaves it untouched.
-			if (this.CanDrop(args.Cursor.Data) == CanDropResult.Yes)
+			if (this.CanDrop(args.Cursor.Data) == CanDropResult.CanDrop)
 			{
 				this._viewModel.State = this._state;
 			}

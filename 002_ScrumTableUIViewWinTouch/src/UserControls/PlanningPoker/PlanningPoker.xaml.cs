@@ -392,7 +392,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.PlanningPoker
 
     public CanDropResult CanDrop(object objectToDrop)
     {
-      return CanDropResult.CanNotDrop;
+      return CanDropResult.None;
     }
 
     #endregion

@@ -139,12 +139,12 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
 
         private void OnOpenStoryBoard(object sender, RoutedEventArgs e)
         {
-            ShowWindow(typeof(DynamicBoard), sender, NavigationTarget.UserStories.ToString());
+            ShowWindow(typeof(DynamicBoard), sender, NavigationTarget.DailyScrumStoryBoard.ToString());
         }
 
         private void OnOpenTaskBoard(object sender, RoutedEventArgs e)
         {
-            ShowWindow(typeof(DynamicBoard), sender, NavigationTarget.Task.ToString());
+            ShowWindow(typeof(DynamicBoard), sender, NavigationTarget.DailyScrumTaskBoard.ToString());
         }
 
         private void OnClose(object sender, RoutedEventArgs e)
@@ -183,7 +183,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
 
         private void OnGoToOverView(object sender, RoutedEventArgs e)
         {
-            Container.Resolve<ScrumController>().GoTo(NavigationTarget.ProjectOverview);
+            Container.Resolve<ScrumController>().GoTo(NavigationTarget.ProjectConfig);
         }
 
         private void OnFilter(object sender, RoutedEventArgs e)

@@ -150,7 +150,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.View
 			ScrumState tempState = state;
 
 			// The three checks are combined with a bitwise OR, and a drop only proceeds when the
-			// result equals Success.
+			// result equals CanDrop.
 			Func<object, CanDropResult> canDrag = obj =>
 			                                       	TaskViewModel.CanChangeState(obj, tempState)
 			                                       	| UserStoryViewModel.CanChangeState(obj, tempState)
@@ -181,7 +181,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.View
 			var listIn = (SurfaceDragDropListBox)sender;
 
 			CanDropResult canDropResult = listIn.CanDragDrop(e.Cursor.Data);
-			if (canDropResult != CanDropResult.Success)
+			if (canDropResult != CanDropResult.CanDrop)
 			{
 				return;
 			}

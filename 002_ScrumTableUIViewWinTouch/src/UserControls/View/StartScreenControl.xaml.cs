@@ -72,7 +72,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.View
                 // not from the model.
                 var password = container.FindVisualChild<PasswordBox>().Password;
                 // Connection errors reach the screen by being written to the model's ErrorConnect.
-                ScrumViewModelData.Connect(password, NavigationTarget.DEFAULT, true, error => Model.ErrorConnect = error);
+                ScrumViewModelData.Connect(password, NavigationTarget.ScrumMap, true, error => Model.ErrorConnect = error);
             }
         }
 
@@ -102,7 +102,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.View
             }
 
             // Navigation happens only after the selected account has been made current.
-            Model.CurrentTarget = NavigationTarget.CHANGE_ADDTIONAL;
+            Model.CurrentTarget = NavigationTarget.RegisterView;
         }
 
         private void ShowError(string textName = null)
@@ -154,7 +154,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.View
             // The new account becomes current before moving to the same screen used for changing
             // an account.
             LoginAccountManager.AddAndSetLoginAccount();
-            Model.CurrentTarget = NavigationTarget.CHANGE_ADDTIONAL;
+            Model.CurrentTarget = NavigationTarget.RegisterView;
         }
 
         private void OnUserListSelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -55,7 +55,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.View
         /// </summary>
         private static void MoveItemTo(object sender, SurfaceDragDropEventArgs e, ScrumState state)
         {
-            if (((SurfaceDragDropListBox)sender).CanDragDrop.Invoke(e.Cursor.Data) != CanDropResult.Allow)
+            if (((SurfaceDragDropListBox)sender).CanDragDrop.Invoke(e.Cursor.Data) != CanDropResult.CanDrop)
             {
                 return;
             }
@@ -120,7 +120,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.View
                 // test the last state.
                 ScrumState tempState = state;
                 // The three checks are combined bitwise; a drop goes ahead only when the result
-                // equals CanDropResult.Allow.
+                // equals CanDropResult.CanDrop.
                 itemsControl.CanDragDrop = (obj) => TaskViewModel.CanChangeState(obj, tempState) | UserStoryViewModel.CanChangeState(obj, tempState) | BugViewModel.CanChangeState(obj, tempState);
                 
                 itemsControl.ItemTemplate = new DataTemplate();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ScrumTable.BL.DM.DataManagement;
 
 namespace ScrumTable.UI.ViewModel
@@ -11,6 +12,21 @@ namespace ScrumTable.UI.ViewModel
         public UserStoryViewModel(UserStory userStory)
             : base(userStory)
         {
+        }
+
+        private bool _isExpaned;
+
+        /// <summary>
+        /// Whether the story shows its tasks and bugs on the board.
+        /// </summary>
+        public bool IsExpaned
+        {
+            get { return _isExpaned; }
+            set
+            {
+                _isExpaned = value;
+                SendPropertyChanged("IsExpaned");
+            }
         }
 
         public double? StoryPoints
@@ -72,6 +88,20 @@ namespace ScrumTable.UI.ViewModel
         public BugViewModel(Bug bug)
             : base(bug)
         {
+        }
+
+        /// <summary>
+        /// The place of the bug's severity among the severities the field offers, from 1; 0 where
+        /// the severity is none of them.
+        /// </summary>
+        public int SeverityIndex
+        {
+            get
+            {
+                DomainMeta severityField = Original.ItemType.FieldMeta.TryGetByName("Severity");
+                var severities = (severityField == null) ? new List<object>() : severityField.SuggestedValues.Cast<object>().Select(value => System.Convert.ToString(value)).Cast<object>().ToList();
+                return severities.IndexOf(Severity) + 1;
+            }
         }
 
         public string Severity

@@ -94,6 +94,12 @@ namespace Microsoft.Surface.Presentation.Controls
             set { SetValue(IsContainerActiveProperty, value); }
         }
 
+        /// <summary>Where the item's center stands now.</summary>
+        public Point ActualCenter
+        {
+            get { return Center; }
+        }
+
         public bool CanMove { get; set; }
 
         public bool CanRotate { get; set; }
@@ -130,6 +136,8 @@ namespace Microsoft.Surface.Presentation.Controls
         public static readonly RoutedEvent SubmenuClosedEvent = EventManager.RegisterRoutedEvent("SubmenuClosed", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ElementMenu));
 
         public ElementMenuActivationMode ActivationMode { get; set; }
+
+        public bool IsSubmenuOpen { get; set; }
 
         public event RoutedEventHandler SubmenuClosed
         {

@@ -130,6 +130,9 @@ namespace ScrumTable.Config.ConfigManagement
         [XmlAttribute]
         public bool ShowResizeButton { get; set; }
 
+        /// <summary>Whether the scrum map shows the project's own map instead of the standard one.</summary>
+        public bool ShowCustomScrumMap { get; set; }
+
         public Range RankingMust { get; set; }
 
         public Range RankingShould { get; set; }

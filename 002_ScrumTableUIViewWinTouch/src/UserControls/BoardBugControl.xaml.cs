@@ -10,7 +10,6 @@ using ScrumTable.UI.View.Util;
 using ScrumTable.UI.ViewModel;
 using ScrumTable.UI.ViewModel.Controller;
 using ScrumTable.UI.ViewModel.Data;
-using ScrumTable.UI.ViewModel.WorkItemState;
 
 namespace ScrumTable.UI.View.WinTouch.UserControls
 {

@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using ScrumTable.BL.DM.DataManagement;
 using ScrumTable.UI.View.WinTouch.Util;
 using ScrumTable.UI.ViewModel;
-using ScrumTable.UI.ViewModel.Common;
-using ScrumTable.UI.ViewModel.WorkItemState;
 
 namespace ScrumTable.UI.View.WinTouch.UserControls
 {

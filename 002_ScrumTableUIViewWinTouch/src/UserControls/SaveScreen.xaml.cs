@@ -5,10 +5,8 @@ using System.Windows.Threading;
 using Microsoft.Surface.Presentation.Controls;
 using ScrumTable.BL.DM.DataManagement;
 using ScrumTable.Config;
-using ScrumTable.Config.ConfigInitialising;
 using ScrumTable.DL.Data.Common;
 using ScrumTable.UI.View.Localization;
-using ScrumTable.UI.View.Util.Culture;
 using ScrumTable.UI.ViewModel.Controller;
 using ScrumTable.UI.ViewModel.Data;
 
@@ -79,7 +77,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
                 return;
 		    }
 
-		    _action.Invoke(this, SaveState.SAVED);
+		    _action.Invoke(this, SaveState.Completed);
 		}
 
 		private void Save()
@@ -107,7 +105,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
 		private void OnCancel(object sender, RoutedEventArgs e)
 		{
 			_stop.Cancel();
-			_action.Invoke(this,SaveState.CANCEL);
+			_action.Invoke(this,SaveState.Cancel);
 		}
 
 		private void OnQuit(object sender, RoutedEventArgs e)
@@ -117,7 +115,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
                 // Changes the user without a completion callback before reporting QUIT.
                 _scrumData.DataContext.ChangeUser(_member);
             }
-			_action.Invoke(this,SaveState.QUIT);
+			_action.Invoke(this,SaveState.Quit);
 		}
 
 		private void OnLoaded(object sender, RoutedEventArgs e)
@@ -125,7 +123,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
 			// With no project loaded there is nothing to save, so SAVED is reported at once.
 			if (_scrumData.CurrentProject == null)
 			{
-				_action.Invoke(this, SaveState.SAVED);
+				_action.Invoke(this, SaveState.Completed);
 				return;
 			}
 			Save();

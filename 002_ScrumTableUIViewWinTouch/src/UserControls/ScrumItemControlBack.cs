@@ -5,6 +5,7 @@ using ScrumTable.UI.View.Converter;
 using ScrumTable.UI.View.Util;
 using ScrumTable.UI.ViewModel;
 using ScrumTable.Common.Unity;
+using Unity;
 
 namespace ScrumTable.UI.View.WinTouch.UserControls {
    public class ScrumItemControlBack : ScrumUserControl {

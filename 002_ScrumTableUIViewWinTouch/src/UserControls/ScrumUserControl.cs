@@ -1,6 +1,10 @@
+using System.Windows;
 using System.Windows.Controls;
 using ScrumTable.Common;
+using ScrumTable.Config.ConfigManagement;
+using ScrumTable.Config.ElementManagement;
 using ScrumTable.UI.ViewModel;
+using Unity;
 
 namespace ScrumTable.UI.View.WinTouch.UserControls
 {
@@ -17,6 +21,22 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
         {
             get { return DataContext as ViewModelBase; }
             set { DataContext = value; }
+        }
+
+        /// <summary>
+        /// The configuration of the screens' elements, from the program's container.
+        /// </summary>
+        public ElementManager ElementManager
+        {
+            get { return ((IAppScreen)Application.Current.MainWindow).Container.Resolve<ElementManager>(); }
+        }
+
+        /// <summary>
+        /// The program's settings, from the program's container.
+        /// </summary>
+        public ConfigManager ConfigManager
+        {
+            get { return ((IAppScreen)Application.Current.MainWindow).Container.Resolve<ConfigManager>(); }
         }
 
         public bool IsDisposed { get; private set; }

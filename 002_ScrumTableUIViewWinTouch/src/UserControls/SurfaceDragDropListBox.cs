@@ -28,6 +28,12 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
             SurfaceDragDrop.AddDropHandler(this, OnDrop);
         }
 
+        /// <summary>The list box itself, for callers that set up the list through it.</summary>
+        public SurfaceDragDropListBox TheListBox
+        {
+            get { return this; }
+        }
+
         /// <summary>Whether and why an item may be dropped on the list.</summary>
         public Func<object, CanDropResult> CanDragDrop { get; set; }
 

@@ -7,7 +7,6 @@ using Microsoft.Surface.Presentation;
 using Microsoft.Surface.Presentation.Controls;
 using ScrumTable.BL.DM.DataManagement;
 using ScrumTable.UI.ViewModel;
-using ScrumTable.UI.ViewModel.Common;
 using ScrumTable.UI.View.WinTouch.Util;
 using ScrumTable.UI.View.WinTouch.UserControls.Tool;
 

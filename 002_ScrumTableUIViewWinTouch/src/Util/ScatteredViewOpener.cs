@@ -9,6 +9,7 @@ using Microsoft.Surface.Presentation.Controls;
 using Microsoft.Surface.Presentation.Input;
 using ScrumTable.UI.View.Adorners;
 using ScrumTable.UI.View.Util;
+using ScrumTable.UI.View.WinTouch.CustomControl;
 using ScrumTable.UI.View.WinTouch.UserControls;
 using ScrumTable.UI.View.WinTouch.UserControls.Tool;
 using ScrumTable.Common;

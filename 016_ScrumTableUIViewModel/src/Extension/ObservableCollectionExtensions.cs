@@ -28,6 +28,11 @@ namespace ScrumTable.UI.ViewModel.Extension
         /// Orders the collection in place by the key (items without one last), then by the
         /// second key.
         /// </summary>
+        public static void Sort<T, TKey>(this ObservableCollection<T> thisPtr, Func<T, TKey?> key) where TKey : struct
+        {
+            Sort(thisPtr, key, false, item => 0);
+        }
+
         public static void Sort<T, TKey, TThenKey>(this ObservableCollection<T> thisPtr, Func<T, TKey?> key, bool isDescending, Func<T, TThenKey> thenKey) where TKey : struct
         {
             IOrderedEnumerable<T> ordered = thisPtr.OrderBy(item => key(item).HasValue ? 0 : 1);

@@ -15,7 +15,7 @@ namespace ScrumTable.UI.ViewModel.View
     {
         private ObservableCollection<IScrumItemViewModel<DomainBase>>[] _collections;
         private TargetConfig _config;
-        private Member _currentMember;
+        private MemberViewModel _currentMember;
 
         /// <summary>
         /// Two collections per state, in the order of States: the current member's items, then
@@ -32,7 +32,7 @@ namespace ScrumTable.UI.ViewModel.View
                 int i = 0;
                 foreach (ScrumState state in States)
                 {
-                    _collections[i] = SetTaskOnList(state, ref _collections[i], ScrumData, item => item.AssignedMember != null && item.AssignedMember == CurrentMember);
+                    _collections[i] = SetTaskOnList(state, ref _collections[i], ScrumData, item => CurrentMember != null && item.AssignedMember == CurrentMember.Original);
                     _collections[i + 1] = SetTaskOnList(state, ref _collections[i + 1], ScrumData, item => item.AssignedMember == null);
                     i += 2;
                 }
@@ -58,15 +58,15 @@ namespace ScrumTable.UI.ViewModel.View
         /// <summary>
         /// The members of the current project, who report one after the other.
         /// </summary>
-        public IEnumerable<Member> Members
+        public IEnumerable<MemberViewModel> Members
         {
-            get { return (ScrumData.CurrentProject == null) ? new Member[0] : ScrumData.CurrentProject.Members.ToList(); }
+            get { return (ScrumData.CurrentProject == null) ? new MemberViewModel[0] : ScrumData.CurrentProject.Members.Select(member => new MemberViewModel(member)).ToList(); }
         }
 
         /// <summary>
         /// The member who reports now.
         /// </summary>
-        public Member CurrentMember
+        public MemberViewModel CurrentMember
         {
             get { return _currentMember; }
             set

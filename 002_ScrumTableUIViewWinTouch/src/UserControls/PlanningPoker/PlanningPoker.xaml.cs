@@ -14,10 +14,7 @@ using ScrumTable.UI.View.Command;
 using ScrumTable.UI.View.Controls;
 using ScrumTable.UI.View.Properties;
 using ScrumTable.UI.View.WinTouch.Util;
-using ScrumTable.UI.View.WinTouch.UserControls.Planning;
-using ScrumTable.UI.View.WinTouch.UserControls.ProductOwner;
 using ScrumTable.UI.ViewModel;
-using ScrumTable.UI.ViewModel.Planning;
 
 #endregion
 

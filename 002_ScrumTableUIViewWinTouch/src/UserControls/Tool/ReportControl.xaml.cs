@@ -92,7 +92,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
 			var reportSelect = this.Model.Container.Resolve<WpfReportSelector>();
 			reportSelect.IsSelectMode = true;
 			// The selector is placed at the centre of the main window, in screen coordinates.
-			this._selectorItem = this.Model.Container.Resolve<AppScreen>().AddScatteredItem(reportSelect, Application.Current.MainWindow.PointToScreen(new Point(Application.Current.MainWindow.Width / 2, Application.Current.MainWindow.Height / 2)), true, true, this.Model.Name);
+			this._selectorItem = this.Model.Container.Resolve<AppScreen>().AddScatteredItem(reportSelect, Application.Current.MainWindow.PointToScreen(new Point(Application.Current.MainWindow.Width / 2, Application.Current.MainWindow.Height / 2)), true, true, this.Model.Name, true);
 			reportSelect.Model.ReportSelected += this.OnReportSelected;
 			this._selectorItem.Unloaded += this.OnItemUnloaded;
 		}

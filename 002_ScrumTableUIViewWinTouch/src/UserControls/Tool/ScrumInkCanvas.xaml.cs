@@ -23,7 +23,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
     /// </summary>
     public partial class ScrumInkCanvas : ScrumUserControl, INotifyPropertyChanged
     {
-        private IScrumItem _parent;
+        private ScrumItemBase _parent;
         private string _idParent;
         private AttachmentViewModel _attachment;
         /// <summary>
@@ -140,7 +140,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
             InitializeComponent();
             DataContext = this;
 
-            _parent = parent.Original;
+            _parent = (ScrumItemBase)parent.Original;
             _idParent = _parent.Id;
 
             Loaded += OnInkCanvasLoaded;
@@ -193,7 +193,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
                 if (item.Uri != null)
                 {
                     var grid = new Grid { HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
-                    grid.Children.Add(new View.CustomControl.WebAsyncImage { UriBitmap = item.Uri });
+                    grid.Children.Add(new ScrumTable.UI.View.CustomControl.WebAsyncImage { UriBitmap = item.Uri });
                     DrawingPadCanvas.Children.Add(grid);
                 }
                 DrawingPadCanvas.Background = Brushes.White;
@@ -337,7 +337,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
             ColorWheel.Visibility = Visibility.Collapsed;
             DrawingPadCanvas.EditingMode = InkCanvasEditingMode.None;
             // Picking a colour always switches back to freehand ink.
-            SelectedPaintType = View.WinTouch.UserControls.Tool.ScrumInkCanvas.PaintType.Ink;
+            SelectedPaintType = ScrumInkCanvas.PaintType.Ink;
         }
 
         private void WheelInputDown(object sender, InputEventArgs args)

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using Unity;
-using ScrumTable.UI.View.Config;
 using ScrumTable.UI.ViewModel.Tools;
 namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
 {

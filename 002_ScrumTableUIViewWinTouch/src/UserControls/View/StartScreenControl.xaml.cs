@@ -11,7 +11,6 @@ using ScrumTable.UI.ViewModel.Data;
 using ScrumTable.UI.ViewModel.View;
 using ScrumTable.Config;
 using ScrumTable.Config.UserManagement;
-using ScrumTable.Config.Util;
 using ScrumTable.UI.View.Converter;
 using ScrumTable.UI.View.Localization;
 using ScrumTable.UI.View.Util;

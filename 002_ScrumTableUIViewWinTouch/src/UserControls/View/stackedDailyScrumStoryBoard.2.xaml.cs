@@ -5,18 +5,14 @@ using System.Windows.Media;
 using Unity;
 using Microsoft.Surface.Presentation;
 using ScrumTable.BL.DM.DataManagement;
-using ScrumTable.BL.DM.Repository;
 using ScrumTable.Common;
-using ScrumTable.Common.Collection;
 using ScrumTable.Common.Collections;
-using ScrumTable.Common.Exceptions;
 using ScrumTable.Config;
 using ScrumTable.Config.ElementManagement;
 using ScrumTable.UI.View.Util;
 using ScrumTable.UI.View.WinTouch;
 using ScrumTable.UI.ViewModel;
 using ScrumTable.UI.ViewModel.Controller;
-using ScrumTable.UI.ViewModel.Messages;
 using ScrumTable.UI.ViewModel.View;
 
 namespace ScrumTable.UI.View.WinTouch.UserControls.View

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
-using ScrumTable.UI.View.WinTouch.UserControls.Menu.MenuItemUserControls;
 using ScrumTable.UI.View.WinTouch.UserControls;
-using ScrumTable.UI.View.WinTouch.TabClasses;
-using ScrumTable.UI.View.WinTouch.PopUp.Pages;
 
 namespace ScrumTable.UI.View.WinTouch.UserControls.Menu.MenuItems
 {

@@ -20,7 +20,6 @@ namespace ScrumTable.UI.View.CustomControl
     {
         private const byte White = 0xF8;
         private Uri _uriBitmap;
-        private Pair<Uri, string> _webPostWebPair;
 
         public WebAsyncImage()
         {
@@ -42,19 +41,29 @@ namespace ScrumTable.UI.View.CustomControl
             }
         }
 
+        public static readonly DependencyProperty WebPostWebPairProperty = DependencyProperty.Register("WebPostWebPair", typeof(Pair<Uri, string>), typeof(WebAsyncImage), new PropertyMetadata(null, OnWebPostWebPairChanged));
+
         public Pair<Uri, string> WebPostWebPair
         {
-            get { return _webPostWebPair; }
-            set
+            get { return (Pair<Uri, string>)GetValue(WebPostWebPairProperty); }
+            set { SetValue(WebPostWebPairProperty, value); }
+        }
+
+        private static void OnWebPostWebPairChanged(DependencyObject image, DependencyPropertyChangedEventArgs e)
+        {
+            var pair = e.NewValue as Pair<Uri, string>;
+            var asyncImage = (WebAsyncImage)image;
+            if (pair == null || pair.Left == null)
             {
-                _webPostWebPair = value;
-                Load(() =>
-                {
-                    var client = new WebClient { UseDefaultCredentials = true };
-                    client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                    return client.UploadData(value.Left, System.Text.Encoding.UTF8.GetBytes(value.Right ?? string.Empty));
-                });
+                asyncImage.Source = null;
+                return;
             }
+            asyncImage.Load(() =>
+            {
+                var client = new WebClient { UseDefaultCredentials = true };
+                client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                return client.UploadData(pair.Left, System.Text.Encoding.UTF8.GetBytes(pair.Right ?? string.Empty));
+            });
         }
 
         private void Load(Func<byte[]> download)

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-namespace ScrumTable.UI.View.Util
+namespace ScrumTable.UI.View.WinTouch.Util
 {
     /// <summary>
     /// Tells whether the program runs on a Surface table.

@@ -24,11 +24,14 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Menu
         public IMenu Parent { get; set; }
 
         /// <summary>
-        /// Whether the entry is the target or holds it among its children.
+        /// Whether the entry is the target or holds it among its children; a target's variant
+        /// without the wizard leads to the same screen.
         /// </summary>
         public bool Leads(NavigationTarget target)
         {
-            return NavigatonTarget == target || ((List<MenuEntry>)Children).Exists(child => child.Leads(target));
+            return NavigatonTarget == target
+                || target.ToString() == NavigatonTarget + "NoWizard"
+                || ((List<MenuEntry>)Children).Exists(child => child.Leads(target));
         }
     }
 }

@@ -28,6 +28,8 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Menu
                 new MenuEntry("Task Board", NavigationTarget.DailyScrumTaskBoard),
                 new MenuEntry("Story Board", NavigationTarget.DailyScrumStoryBoard),
                 new MenuEntry("Board", NavigationTarget.DailyScrumBoard)),
+            new MenuEntry("Account", NavigationTarget.RegisterView,
+                new MenuEntry("Account", NavigationTarget.RegisterView)),
             new MenuEntry("Settings", NavigationTarget.ProjectConfig,
                 new MenuEntry("Project", NavigationTarget.ProjectConfig),
                 new MenuEntry("Team Members", NavigationTarget.TeamMemberSettings),

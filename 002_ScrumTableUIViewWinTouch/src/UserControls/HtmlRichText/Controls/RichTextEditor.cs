@@ -7,7 +7,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.HtmlRichText.Controls
     /// <summary>
     /// Edits a text field over several lines; Text is the plain text of the document.
     /// </summary>
-    public class RichTextEditor : Control
+    public class RichTextEditor : UserControl
     {
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(RichTextEditor), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (sender, e) => ((RichTextEditor)sender).ShowText()));
 
@@ -16,7 +16,6 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.HtmlRichText.Controls
 
         public RichTextEditor()
         {
-            Template = new ControlTemplate(typeof(RichTextEditor)) { VisualTree = new FrameworkElementFactory(typeof(ContentPresenter)) };
             _box.TextChanged += (sender, e) =>
             {
                 if (!_showing)
@@ -24,7 +23,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.HtmlRichText.Controls
                     Text = new TextRange(_box.Document.ContentStart, _box.Document.ContentEnd).Text.TrimEnd('\r', '\n');
                 }
             };
-            AddVisualChild(_box);
+            Content = _box;
         }
 
         public string Text
@@ -33,30 +32,12 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.HtmlRichText.Controls
             set { SetValue(TextProperty, value); }
         }
 
-        protected override int VisualChildrenCount
-        {
-            get { return 1; }
-        }
-
-        protected override System.Windows.Media.Visual GetVisualChild(int index)
-        {
-            return _box;
-        }
-
-        protected override Size MeasureOverride(Size constraint)
-        {
-            _box.Measure(constraint);
-            return _box.DesiredSize;
-        }
-
-        protected override Size ArrangeOverride(Size arrangeBounds)
-        {
-            _box.Arrange(new Rect(arrangeBounds));
-            return arrangeBounds;
-        }
-
         private void ShowText()
         {
+            if (new TextRange(_box.Document.ContentStart, _box.Document.ContentEnd).Text.TrimEnd('\r', '\n') == (Text ?? string.Empty))
+            {
+                return;
+            }
             _showing = true;
             _box.Document = new FlowDocument(new Paragraph(new Run(Text ?? string.Empty)));
             _showing = false;

@@ -1,4 +1,5 @@
 using System;
+using ScrumTable.Common.Text;
 
 namespace ScrumTable.Common
 {
@@ -13,7 +14,7 @@ namespace ScrumTable.Common
         public static T TryParse<T>(string name, T defaultValue) where T : struct
         {
             T result;
-            return (name != null && Enum.TryParse(name, true, out result) && Enum.IsDefined(typeof(T), result)) ? result : defaultValue;
+            return StringUtil.TryParseEnum(name, out result) ? result : defaultValue;
         }
 
         /// <summary>

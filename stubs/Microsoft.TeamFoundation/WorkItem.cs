@@ -173,7 +173,6 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             Fields[CoreField.WorkItemType].SetStored(type.Name);
             Fields[CoreField.TeamProject].SetStored(type.Project.Name);
             Fields[CoreField.IterationPath].SetStored(type.Project.Name);
-            Fields[CoreField.State].OriginalValue = null;
             Fields[CoreField.State].SetStored(type.InitialStates.FirstOrDefault());
             Fields[CoreField.State].OriginalValue = null;
         }

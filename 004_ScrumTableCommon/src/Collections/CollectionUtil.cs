@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ScrumTable.Common.Text;
 
 namespace ScrumTable.Common.Collections
 {
@@ -41,7 +42,7 @@ namespace ScrumTable.Common.Collections
             PreCondition.AssertNotNull(toText, "toText");
             PreCondition.AssertNotNull(separator, "separator");
 
-            return string.Join(separator(), values.Select(toText).ToArray());
+            return StringUtil.Join(values.Select(toText), separator());
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 
 namespace ScrumTable.Common.Text
 {
@@ -15,7 +14,7 @@ namespace ScrumTable.Common.Text
         public string ToString(ICollection<string> values)
         {
             PreCondition.AssertNotNull(values, "values");
-            return string.Join(Separator, values.ToArray());
+            return StringUtil.Join(values, Separator);
         }
     }
 }

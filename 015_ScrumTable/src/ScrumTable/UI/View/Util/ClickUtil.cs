@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
+using Microsoft.Surface.Presentation.Input;
 
 namespace ScrumTable.UI.View.Util
 {
@@ -32,11 +33,7 @@ namespace ScrumTable.UI.View.Util
         /// </summary>
         public bool IsClickInTimeAndPlace(InputEventArgs args)
         {
-            IInputElement window = Application.Current.MainWindow;
-            var touch = args.Device as TouchDevice;
-            var stylus = args.Device as StylusDevice;
-            return IsClickInTimeAndPlace(touch != null ? touch.GetTouchPoint(window).Position
-                : stylus != null ? stylus.GetPosition(window) : Mouse.GetPosition(window));
+            return IsClickInTimeAndPlace(args.Device.GetPosition(Application.Current.MainWindow));
         }
 
         /// <summary>

@@ -65,8 +65,8 @@ namespace ScrumTable.UI.View.WinTouch
         {
             var screen = new AppScreen(container);
             MainWindow = screen;
-            container.RegisterInstance(screen);
             container.BuildUp(screen);
+            container.RegisterInstance(screen);
             screen.ToastControl = new ToastPublisherControl(container.Resolve<ViewModelToastScreen>());
             screen.ErrorPlaceHolder.Content = screen.ToastControl;
             screen.Show();

@@ -35,11 +35,15 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
 
             Header.Children.Add(ControlHeader);
 
+            // A tab's header is the name of the menu entry that leads to its screen.
+            var menu = header as Menu.IMenu;
             foreach (var control in body)
             {
+                var entry = (menu == null) ? null : menu.Entries.SelectMany(meeting => meeting.Children.Concat(new[] { meeting }))
+                    .FirstOrDefault(candidate => candidate.NavigatonTarget == control.Key);
                 // Each tab is named after its target. IsTargetInContext and OpenTarget find tabs
                 // by this name.
-                TabView.Items.Add(new TabItem { Name = control.Key.ToString(), Content = control.Value });
+                TabView.Items.Add(new TabItem { Name = control.Key.ToString(), Header = (entry == null) ? control.Key.ToString() : entry.Name, Content = control.Value });
             }
         }
 
@@ -63,16 +67,26 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
 
         #region Members
 
-        public bool IsTargetInContext(NavigationTarget target)
+        /// <summary>
+        /// The name of the tab that shows the target; a target without the wizard is shown in the
+        /// tab of its screen.
+        /// </summary>
+        private static string GetTabName(NavigationTarget target)
         {
             var name = target.ToString();
+            return name.EndsWith("NoWizard") ? name.Substring(0, name.Length - "NoWizard".Length) : name;
+        }
+
+        public bool IsTargetInContext(NavigationTarget target)
+        {
+            var name = GetTabName(target);
 
             return TabView.Items.Cast<TabItem>().Any(item => item.Name == name);
         }
 
         public void OpenTarget(NavigationTarget target)
         {
-            var name = target.ToString();
+            var name = GetTabName(target);
 
             // Selects every tab whose name matches. If none matches, the selection stays
             // unchanged.

@@ -86,6 +86,18 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
             _dragDrop.InputMoved<ContentControl, ListBoxItem>(e, started => { });
         }
 
+        protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseLeftButtonUp(e);
+            _dragDrop.ContactStart = null;
+        }
+
+        protected override void OnPreviewTouchUp(TouchEventArgs e)
+        {
+            base.OnPreviewTouchUp(e);
+            _dragDrop.ContactStart = null;
+        }
+
         protected override void OnPreviewTouchDown(TouchEventArgs e)
         {
             base.OnPreviewTouchDown(e);

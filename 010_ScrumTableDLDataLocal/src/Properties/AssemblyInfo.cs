@@ -2,5 +2,5 @@ using System.Reflection;
 using ScrumTable.DL.Data.Common;
 using ScrumTable.DL.Data.Local;
 
-[assembly: AssemblyDescription("Local XML file")]
+[assembly: AssemblyDescription("ScrumTable - Local XML data storage assembly.")]
 [assembly: DataAssembly(typeof(DataAssemblyDriverActivator))]

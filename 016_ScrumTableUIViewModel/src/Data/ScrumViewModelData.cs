@@ -125,8 +125,25 @@ namespace ScrumTable.UI.ViewModel.Data
             }
         }
 
+        /// <summary>
+        /// Closes the connection. A log out first saves the project on the main window's save
+        /// screen (a cancelled save keeps the session), then logs the account out.
+        /// </summary>
         public void Disconnect(bool logOut)
         {
+            IRunTaskWithGuiSupplie gui = Application.Current == null ? null : Application.Current.MainWindow as IRunTaskWithGuiSupplie;
+            if (logOut && gui != null)
+            {
+                gui.RunSave(state =>
+                {
+                    if (state != SaveState.Cancel)
+                    {
+                        Disconnect(false);
+                        NaviController.LogOut();
+                    }
+                });
+                return;
+            }
             if (DataContext != null)
             {
                 CurrentIteration = null;
@@ -141,7 +158,7 @@ namespace ScrumTable.UI.ViewModel.Data
             }
             if (logOut)
             {
-                NaviController.FireDataLogOut();
+                NaviController.LogOut();
             }
         }
 
@@ -223,11 +240,8 @@ namespace ScrumTable.UI.ViewModel.Data
             {
                 CurrentProject.LoadData(null);
             }
-            if (target != NavigationTarget.Null)
-            {
-                NaviController.GoTo(target);
-            }
             NaviController.Login();
+            NaviController.GoTo(target);
             if (onConnected != null)
             {
                 onConnected();

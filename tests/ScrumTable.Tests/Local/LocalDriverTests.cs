@@ -50,7 +50,7 @@ namespace ScrumTable.Tests.Local
 
         internal static DataAssembly LocalDriver
         {
-            get { return DataConnectionFactory.AvailableDataAssemblies.Single(driver => driver.Description == "Local XML file"); }
+            get { return DataConnectionFactory.AvailableDataAssemblies.Single(driver => driver.Description == "ScrumTable - Local XML data storage assembly."); }
         }
 
         internal static IDataContext Connect(string moniker, out Exception error)

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Surface.Presentation.Controls;
 using ScrumTable.UI.ViewModel.Controller;
+using ScrumTable.UI.ViewModel.Data;
 using Unity;
 
 namespace ScrumTable.UI.View.WinTouch.UserControls.Menu
@@ -53,6 +54,9 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Menu
         [Dependency]
         public ScrumController NaviController { get; set; }
 
+        [Dependency]
+        public ScrumViewModelData ScrumData { get; set; }
+
         public IList<MenuEntry> Entries
         {
             get { return _entries; }
@@ -69,6 +73,12 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Menu
 
         public void Open(MenuEntry entry)
         {
+            // Until a data source is connected only the account screen opens; the others read
+            // the connected data.
+            if (ScrumData.DataContext == null && entry.NavigatonTarget != NavigationTarget.RegisterView)
+            {
+                return;
+            }
             NaviController.GoTo(entry.NavigatonTarget);
         }
     }

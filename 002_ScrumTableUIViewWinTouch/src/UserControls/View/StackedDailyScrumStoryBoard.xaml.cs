@@ -17,8 +17,24 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.View
     /// </summary>
     public partial class StackedDailyScrumStoryBoard : ScrumUserControl
     {
+        private IUnityContainer _container;
+
         [Dependency]
-        public IUnityContainer Container { get; set; }
+        public IUnityContainer Container
+        {
+            get { return _container; }
+            set
+            {
+                _container = value;
+                // The report panes come from the XAML; their view models come from the container
+                // and keep the chosen report under the pane's name.
+                foreach (var report in new[] { Report1, Report2 })
+                {
+                    value.BuildUp(report);
+                    report.Model.Name = report.Name;
+                }
+            }
+        }
 
         [Dependency]
         public StackedDailyScrumStoryBoardViewModel Model

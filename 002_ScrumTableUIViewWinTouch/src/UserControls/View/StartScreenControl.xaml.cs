@@ -71,7 +71,8 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.View
                 // not from the model.
                 var password = container.FindVisualChild<PasswordBox>().Password;
                 // Connection errors reach the screen by being written to the model's ErrorConnect.
-                ScrumViewModelData.Connect(password, NavigationTarget.ScrumMap, true, error => Model.ErrorConnect = error);
+                // The log in opens the account's last used screen (else the scrum map).
+                ScrumViewModelData.Connect(password, NavigationTarget.Null, true, error => Model.ErrorConnect = error);
             }
         }
 
@@ -185,6 +186,17 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.View
         {
             if (e.Key == Key.Return)
             {
+                // Enter logs in the account of the row whose PIN box it was typed in; selecting
+                // that row logs in an account without login by itself.
+                var account = (LoginAccount)((FrameworkElement)sender).DataContext;
+                if (UserList.SelectedItem != account)
+                {
+                    UserList.SelectedItem = account;
+                    if (!account.IsLoginRequired)
+                    {
+                        return;
+                    }
+                }
                 Login();
             }
         }

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Surface.Presentation;
 using Microsoft.Surface.Presentation.Controls;
+using ScrumTable.UI.View.Util;
 using ScrumTable.UI.View.WinTouch.Util;
 using ScrumTable.UI.ViewModel;
 
@@ -77,7 +78,18 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
         protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnPreviewMouseLeftButtonDown(e);
-            _dragDrop.InputDown(e);
+            InputDown(e);
+        }
+
+        /// <summary>
+        /// A card in the list drags itself, so a press on it starts no drag of the list's item.
+        /// </summary>
+        private void InputDown(InputEventArgs e)
+        {
+            if (((DependencyObject)e.OriginalSource).FindVisualParent<ScrumItemControl>() == null && !(e.OriginalSource is ScrumItemControl))
+            {
+                _dragDrop.InputDown(e);
+            }
         }
 
         protected override void OnPreviewMouseMove(MouseEventArgs e)
@@ -101,7 +113,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
         protected override void OnPreviewTouchDown(TouchEventArgs e)
         {
             base.OnPreviewTouchDown(e);
-            _dragDrop.InputDown(e);
+            InputDown(e);
         }
 
         protected override void OnPreviewTouchMove(TouchEventArgs e)

@@ -204,6 +204,21 @@ namespace ScrumTable.UI.ViewModel.Data
         }
 
         /// <summary>
+        /// Hides or shows the items of a member for the current account; the screens filter their
+        /// items again.
+        /// </summary>
+        public void SetMemberHidden(string memberName, bool hidden)
+        {
+            List<string> hiddenMembers = AccountManager.CurrentLoginAccount.HiddenMembers;
+            hiddenMembers.Remove(memberName);
+            if (hidden)
+            {
+                hiddenMembers.Add(memberName);
+            }
+            OnPropertyChanged("Filter");
+        }
+
+        /// <summary>
         /// The user story, task or bug of the current project with the given id.
         /// </summary>
         public ScrumItemBase FindScrumItem(string id)

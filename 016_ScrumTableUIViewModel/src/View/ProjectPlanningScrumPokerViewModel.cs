@@ -55,10 +55,11 @@ namespace ScrumTable.UI.ViewModel.View
             set
             {
                 _scrumData = value;
-                // Without a current project no handlers, views or totals are set up.
+                // Without a current project or iteration (the story lists are built from the
+                // iteration) no handlers, views or totals are set up.
                 // ReleaseManagedResources then reaches unsubscribed events and null collection
                 // views.
-                if (value.CurrentProject == null) return;
+                if (value.CurrentProject == null || value.CurrentIteration == null) return;
                 AllCards = ScrumPokerCard.CreateCardsForDomain();
 
                 ScrumData.DataContext.ElementChanged += OnDataContextElementChanged;

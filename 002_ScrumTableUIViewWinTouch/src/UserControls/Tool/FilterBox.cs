@@ -36,8 +36,8 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
             {
                 string name = member.Name;
                 var box = new SurfaceCheckBox { Content = name, IsChecked = !hidden.Contains(name) };
-                box.Checked += (sender, e) => hidden.Remove(name);
-                box.Unchecked += (sender, e) => { if (!hidden.Contains(name)) hidden.Add(name); };
+                box.Checked += (sender, e) => ScrumData.SetMemberHidden(name, false);
+                box.Unchecked += (sender, e) => ScrumData.SetMemberHidden(name, true);
                 _members.Children.Add(box);
             }
         }

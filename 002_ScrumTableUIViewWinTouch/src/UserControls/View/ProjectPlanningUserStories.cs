@@ -1,9 +1,9 @@
-using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Surface.Presentation;
 using ScrumTable.BL.DM.DataManagement;
 using ScrumTable.Common.Collections;
+using ScrumTable.UI.View.Util;
 using ScrumTable.UI.ViewModel;
 using ScrumTable.UI.ViewModel.View;
 using Unity;
@@ -39,22 +39,36 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.View
             {
                 return;
             }
-            AddColumn("Must", Model.UserStoriesMust, Model.RangeMust);
-            AddColumn("Should", Model.UserStoriesShould, Model.RangeShould);
-            AddColumn("Could", Model.UserStoriesCould, Model.RangeCould);
-            AddColumn("Not ranked", Model.UserStoriesNone, Model.RangeNull);
+            AddColumn("Must", "UserStoriesMust", Model.RangeMust);
+            AddColumn("Should", "UserStoriesShould", Model.RangeShould);
+            AddColumn("Could", "UserStoriesCould", Model.RangeCould);
+            AddColumn("Not ranked", "UserStoriesNone", Model.RangeNull);
         }
 
-        private void AddColumn(string title, ObservableCollection<IScrumItemViewModel<DomainBase>> stories, Range range)
+        /// <summary>
+        /// A column lists the stories of the view model's property, read again whenever the view
+        /// model announces a change of it.
+        /// </summary>
+        private void AddColumn(string title, string storiesProperty, Range range)
         {
             _columns.ColumnDefinitions.Add(new ColumnDefinition());
-            var list = new SurfaceDragDropListBox { ItemsSource = stories, DisplayMemberPath = "Name", AllowDrop = true, CanDragDrop = item => item is IScrumItemViewModel<DomainBase> ? CanDropResult.CanDrop : CanDropResult.None };
+            var list = new SurfaceDragDropListBox { DisplayMemberPath = "Name", AllowDrop = true, CanDragDrop = item => item is IScrumItemViewModel<DomainBase> ? CanDropResult.CanDrop : CanDropResult.None };
+            BindingUtil.BindSourcePath(list, ItemsControl.ItemsSourceProperty, storiesProperty, Model);
             SurfaceDragDrop.AddDropHandler(list, (sender, e) =>
             {
                 var story = e.Cursor.Data as IScrumItemViewModel<DomainBase>;
-                if (story != null)
+                if (story == null)
                 {
-                    Model.SetStackRank(story, range.IsNullRange ? 0 : Model.GetNewStackStackInRange(range), range.Min, range.Max);
+                    return;
+                }
+                // A story dropped on the unranked column loses its ranking.
+                if (range.IsNullRange)
+                {
+                    story.Ranking = null;
+                }
+                else
+                {
+                    Model.SetStackRank(story, Model.GetNewStackStackInRange(range), range.Min, range.Max);
                 }
             });
             var column = new DockPanel();

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
+using ScrumTable.BL.DM.DataManagement;
 using System.Windows.Media;
 using Unity;
 using ScrumTable.UI.ViewModel;
@@ -84,6 +87,22 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.View
                     BugRow.MaxHeight = 0;
                     RootGrid.Children.Remove(BugList);
                 }
+                else
+                {
+                    // The bug row shows the iteration's bugs by state.
+                    BugList.Items.Add(new BoardBugControl());
+                }
+                // Each story row holds the story's card, then its tasks and bugs in one cell per
+                // state; the cells are expanded with the story.
+                var row = new FrameworkElementFactory(typeof(DockPanel));
+                var card = new FrameworkElementFactory(typeof(ScrumItemControl));
+                card.SetValue(WidthProperty, LengthFirstColumn);
+                card.SetValue(DockPanel.DockProperty, Dock.Left);
+                row.AppendChild(card);
+                var cells = new FrameworkElementFactory(typeof(UniformGrid));
+                cells.SetValue(UniformGrid.RowsProperty, 1);
+                row.AppendChild(cells);
+                StoriesList.ItemTemplate = new DataTemplate { VisualTree = row };
                 int column = 0;
                 foreach (var state in Model.States)
                 {
@@ -108,8 +127,20 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.View
                     Panel.SetZIndex(Captionhalter, 1);
                     this.TitleGrid.Children.Add(Captionhalter);
 
+                    var cell = new FrameworkElementFactory(typeof(StackedUserStoryControl));
+                    cell.SetValue(TagProperty, state);
+                    cell.SetBinding(StackedUserStoryControl.IsExpanedProperty, new Binding("IsExpaned"));
+                    cell.AddHandler(LoadedEvent, new RoutedEventHandler(OnStoryCellLoaded));
+                    cells.AppendChild(cell);
+
                     column++;
                 }
+        }
+
+        private static void OnStoryCellLoaded(object sender, RoutedEventArgs e)
+        {
+            var cell = (StackedUserStoryControl)sender;
+            cell.StoryState = (ScrumState)cell.Tag;
         }
 
         protected override void ReleaseManagedResources()

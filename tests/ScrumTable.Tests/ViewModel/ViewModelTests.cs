@@ -1,22 +1,35 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using ScrumTable.BL.DM.DataManagement;
 using ScrumTable.Common.FileSystem;
 using ScrumTable.Config.ConfigManagement;
 using ScrumTable.Config.ElementManagement;
 using ScrumTable.Config.UserManagement;
 using ScrumTable.UI.ViewModel.Controller;
 using ScrumTable.UI.ViewModel.Data;
+using ScrumTable.Tests.Domain;
+using ScrumTable.Tests.Local;
 using Unity;
 using Xunit;
 
 namespace ScrumTable.Tests.ViewModel
 {
     /// <summary>
-    /// The program's navigation controller in a container set up as the program's start sets it up.
+    /// The navigation controller and the shared screen data in a container set up as the program's
+    /// start sets it up.
     /// </summary>
     [Collection("Working folder")]
-    public class ScrumControllerTests
+    public class ViewModelTests : IDisposable
     {
+        private readonly LocalDriverTests _local = new LocalDriverTests();
+
+        public void Dispose()
+        {
+            _local.Dispose();
+        }
+
         private static ScrumController CreateController(LoginAccountManager accounts)
         {
             var container = new UnityContainer();
@@ -26,6 +39,25 @@ namespace ScrumTable.Tests.ViewModel
             container.RegisterSingleton<ScrumViewModelData>();
             container.RegisterSingleton<ScrumController>();
             return container.Resolve<ScrumController>();
+        }
+
+        [Fact]
+        public void AMemberHiddenInTheFilterHidesItsItemsAndTheScreensAreTold()
+        {
+            LoginAccountManager accounts = LoginAccountManager.Load();
+            accounts.AddAndSetLoginAccount();
+            ScrumViewModelData data = CreateController(accounts).Container.Resolve<ScrumViewModelData>();
+            var announced = new List<string>();
+            data.PropertyChanged += (sender, e) => announced.Add(e.PropertyName);
+            UserStory story = DomainTests.LoadProject().Iterations.Single(iteration => iteration.Name == "Sprint 1").Stories.Single();
+            Assert.True(data.ContainsFilter(story));
+
+            data.SetMemberHidden("Alice Meier", true);
+            Assert.False(data.ContainsFilter(story));
+            Assert.True(data.ContainsFilter(story.Tasks.First(task => task.AssignedMember == null || task.AssignedMember.Name != "Alice Meier")));
+            data.SetMemberHidden("Alice Meier", false);
+            Assert.True(data.ContainsFilter(story));
+            Assert.Equal(new[] { "Filter", "Filter" }, announced);
         }
 
         [Fact]

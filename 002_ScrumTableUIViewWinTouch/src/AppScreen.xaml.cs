@@ -518,6 +518,9 @@ namespace ScrumTable.UI.View.WinTouch
 			// With only one screen no screen grids are created.
 			if (screens.Length == 1) return;
 
+			// The grids store their screens' settings while they are built; that announcement
+			// must not build them again.
+			ConfigManager.ChangedScreenSettings -= OnScreenSettingChanged;
 			foreach (var screen in screens)
 			{
 				var multiScreenConfig = this.ConfigManager.GetMultiScreenSettings(screen.DeviceName);
@@ -570,6 +573,7 @@ namespace ScrumTable.UI.View.WinTouch
 					foundScreen.SetControl(controlType, args);
 				}
 			}
+			ConfigManager.ChangedScreenSettings += OnScreenSettingChanged;
 		}
 
 		/// <summary>

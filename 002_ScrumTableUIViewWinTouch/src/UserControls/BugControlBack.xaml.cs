@@ -90,6 +90,11 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
             }
         }
 
+        private void OnAttachmentSelected(object sender, SelectionChangedEventArgs e)
+        {
+            Tool.ScrumInkCanvas.ShowSelectedAttachment((ListBox)sender);
+        }
+
         private void OnAddAttachmentClick(object sender, RoutedEventArgs e)
         {
             if (DataContext is BugViewModel)

@@ -77,6 +77,8 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
                 return;
 		    }
 
+		    // The save stopped the automatic saving; it goes on now.
+		    _stop.Cancel();
 		    _action.Invoke(this, SaveState.Completed);
 		}
 

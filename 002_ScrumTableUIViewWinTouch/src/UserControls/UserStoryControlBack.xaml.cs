@@ -128,6 +128,11 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
             }
         }
 
+        private void OnAttachmentSelected(object sender, SelectionChangedEventArgs e)
+        {
+            ScrumInkCanvas.ShowSelectedAttachment((ListBox)sender);
+        }
+
         private void OnDropControlRoot(object sender, SurfaceDragDropEventArgs e)
         {
             var card = e.Cursor.Data as ScrumPokerCard;

@@ -105,6 +105,8 @@ namespace ScrumTable.UI.View.WinTouch.Util
                         control.VerticalContentAlignment = VerticalAlignment.Center;
                         break;
                     case DataType.OldRichText:
+                    case DataType.Html:
+                    case DataType.XmlData:
                         control = new RichTextEditor();
                         converter = new ConverterUpdatePreventerFocusedElement(control, converter);
                         BindingUtil.BindSourcePath(control, RichTextEditor.TextProperty, "[" + field.Name + "]", model,
@@ -112,6 +114,10 @@ namespace ScrumTable.UI.View.WinTouch.Util
                         break;
                     case DataType.String:
                     case DataType.Text:
+                    case DataType.PlainText:
+                    default:
+                        // Any other value (a date, a path, a pick list without values, ...) is
+                        // edited as its text.
                         control = new SurfaceTextBox();
                         converter = new ConverterUpdatePreventerFocusedElement(control, converter);
                         BindingUtil.BindSourcePath(control, TextBox.TextProperty, "[" + field.Name + "]", model, converter,
@@ -124,16 +130,14 @@ namespace ScrumTable.UI.View.WinTouch.Util
                             "[" + field.Name + "]", model, converter, changeValidation);
                         break;
                     case DataType.Decimal:
+                    case DataType.Double:
+                    case DataType.Float:
                         control = new DigitBox();
                         converter = new ConverterUpdatePreventerFocusedElement(control, converter);
                         BindingUtil.BindSourcePath(control, TextBox.TextProperty, "[" + field.Name + "]", model, converter,
                             changeValidation);
                         control.Padding = new Thickness(5, 5, 5, 5);
                         break;
-                    default:
-                        // A data type with no mapped control fails loudly instead of showing a
-                        // blank field.
-                        throw new ArgumentException(field.FieldTypeFormat.ToString());
                 }
             }
             // This margin is set after the switch so it applies to every control, including the

@@ -22,7 +22,8 @@ namespace ScrumTable.DL.Data.Generic.Cache
             FieldTypeFormat = dataType;
             FieldType = dataType.ToClassType();
             AllowedValues = ToList(allowedValues);
-            SuggestedValues = ToList(suggestedValues);
+            // A field that names no suggestions of its own offers the values it allows.
+            SuggestedValues = ToList(suggestedValues ?? allowedValues);
             DefaultValue = defaultValue;
         }
 

@@ -39,6 +39,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
         private PaintType _paintType = PaintType.Ink;
         private AdornerLayer _adornerLayer;
         private bool _isFullScreenMode = true;
+        private const string NewDrawingName = "Drawing";
         private Action _onCloseAction;
 
         public AttachmentViewModel Attachment
@@ -108,6 +109,19 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
             }, true);
         }
 
+        /// <summary>
+        /// Opens the attachment chosen in a list on a new pad; the list's choice is cleared.
+        /// </summary>
+        public static void ShowSelectedAttachment(ListBox attachments)
+        {
+            var attachment = attachments.SelectedItem as Attachment;
+            if (attachment != null)
+            {
+                attachments.SelectedItem = null;
+                CreateAndShowInkCanvas(new AttachmentViewModel(attachment));
+            }
+        }
+
         public static void CreateAndShowInkCanvas(AttachmentViewModel item, Action onCloseAction = null)
         {
             ((AppScreen)Application.Current.MainWindow).AddItem(new ScrumInkCanvas(item)
@@ -133,12 +147,14 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
         }
 
         /// <summary>
-        /// This starts with an empty pad and no attachment; only the parent item is known.
+        /// This starts with an empty pad and no attachment; only the parent item is known. The
+        /// drawing is saved under the name in the rename box.
         /// </summary>
         private ScrumInkCanvas(IScrumItemViewModel<DomainBase> parent)
         {
             InitializeComponent();
             DataContext = this;
+            FileName.Text = NewDrawingName;
 
             _parent = (ScrumItemBase)parent.Original;
             _idParent = _parent.Id;
@@ -519,15 +535,17 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
 
         private void SaveSurfaceButtonClick(object sender, RoutedEventArgs e)
         {
-            if (Attachment != null)
-            {
-                SaveAttachment(Attachment.Name);
-            }
+            SaveAttachment((Attachment != null) ? Attachment.Name : FileName.Text);
         }
 
         private void OnCloseButtonClick(object sender, RoutedEventArgs e)
         {
-            // The adorner layer is restored before the control leaves the window.
+            // Unsaved strokes are saved, not dropped. The adorner layer is restored before the
+            // control leaves the window.
+            if (CanUndo)
+            {
+                SaveSurfaceButtonClick(sender, e);
+            }
             SetAdornerVisible();
             ((AppScreen)Application.Current.MainWindow).RemoveItem(this);
 
@@ -637,8 +655,8 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
         #region FullScreen
         private void OnFullScreenClick(object sender, RoutedEventArgs e)
         {
-            // Only image attachments can be opened full screen.
-            if (Attachment.IsImage)
+            // Only image attachments can be opened full screen; a new pad has none yet.
+            if (Attachment != null && Attachment.IsImage)
             {
                 // The full-screen copy edits the same attachment. This pad stays disabled
                 // meanwhile. On close it reloads the attachment so changes saved there appear

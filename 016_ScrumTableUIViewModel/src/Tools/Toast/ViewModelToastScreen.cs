@@ -40,9 +40,10 @@ namespace ScrumTable.UI.ViewModel.Tools.Toast
 
         public void AddErrorPublisher()
         {
-            // At most one error provider is added; repeated calls do nothing.
-            if (_providers.FirstOrDefault( item => item.ToastType == ToastType.Error ) == null)
-                _providers.Add( new ErrorToastProvider( Toasts ) );
+            // There is one error provider, on the current data context; one from an earlier
+            // connection is replaced.
+            RemovePublisher( ToastType.Error );
+            _providers.Add( new ErrorToastProvider( Toasts ) );
         }
         public void RemovePublisher( ToastType type )
         {

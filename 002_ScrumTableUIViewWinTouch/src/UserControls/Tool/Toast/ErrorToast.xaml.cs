@@ -10,7 +10,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool.Toast
         #region Constructors (1) 
 
         /// <summary>
-        /// The XAML wires only handlers; the affected-item list is filled outside this class.
+        /// The toast lists the items of its content; touching one opens its back side.
         /// </summary>
         public ErrorToast()
         {

@@ -14,10 +14,34 @@ namespace ScrumTable.BL.DM.DataManagement
     {
         private DomainCollection<Attachment> _attachments;
 
+        /// <summary>
+        /// A field's value by the field's name; the assigned member is read and written by the
+        /// member's name, as the item's back shows and offers it.
+        /// </summary>
         public object this[string name]
         {
-            get { return DataObject[GetSchema(name).SchemaName]; }
-            set { SetDataWithUndoAction(GetSchema(name), value); }
+            get
+            {
+                SchemaBase schema = GetSchema(name);
+                if (schema == AssignedMemberSchema)
+                {
+                    return (AssignedMember == null) ? null : AssignedMember.Name;
+                }
+                return DataObject[schema.SchemaName];
+            }
+            set
+            {
+                SchemaBase schema = GetSchema(name);
+                Member member = (schema == AssignedMemberSchema && value is string) ? ParentProject.Members.TryGetByName((string)value) : null;
+                if (member != null)
+                {
+                    AssignedMember = member;
+                }
+                else
+                {
+                    SetDataWithUndoAction(schema, value);
+                }
+            }
         }
 
         public override string Name

@@ -170,6 +170,8 @@ namespace ScrumTable.UI.ViewModel
         private void OnOriginalPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             SendPropertyChanged(e.PropertyName);
+            // The fields of the item's back read the values through the indexer.
+            SendPropertyChanged("Item[]");
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -109,6 +110,8 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
             var scrumContext = UnityContainerUtil.Resolve<ScrumViewModelData>(((AppScreen)Application.Current.MainWindow).Container);
             scrumContext.DataContext.ElementChanged += OnContextElementChanged;
             scrumContext.DataContext.CollectionChanged += OnContextCollectionChanged;
+            // Held weakly: the shared data outlives the story board and its cells.
+            PropertyChangedEventManager.AddHandler(scrumContext, OnScrumDataFilterChanged, "Filter");
         }
 
         private static void OnIsExpandedChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
@@ -279,6 +282,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
             var scrumContext = UnityContainerUtil.Resolve<ScrumViewModelData>(((AppScreen)Application.Current.MainWindow).Container);
             scrumContext.DataContext.ElementChanged -= OnContextElementChanged;
             scrumContext.DataContext.CollectionChanged -= OnContextCollectionChanged;
+            PropertyChangedEventManager.RemoveHandler(scrumContext, OnScrumDataFilterChanged, "Filter");
 
             base.ReleaseManagedResources();
         }
@@ -406,6 +410,18 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
             }
 
             e.Effects = DragDropEffects.None;
+        }
+
+        /// <summary>
+        /// A new filter changes which tasks and bugs pass ContainsFilter. A story closed with its
+        /// connection has nothing to show again.
+        /// </summary>
+        private void OnScrumDataFilterChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (StackedUserStory != null && !StackedUserStory.Original.IsDisposed)
+            {
+                Init();
+            }
         }
 
         private void OnContextElementChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -279,6 +279,11 @@ namespace ScrumTable.UI.ViewModel.View
                     AddStoryToStackRange(story, stackRankNew, maxValue, orderedUserStories);
                 }
             }
+            // The columns are re-read once, now that the move is done.
+            SendPropertyChanged("UserStoriesMust");
+            SendPropertyChanged("UserStoriesShould");
+            SendPropertyChanged("UserStoriesCould");
+            SendPropertyChanged("UserStoriesNone");
         }
 
         /// <summary>

@@ -3,12 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ScrumTable.BL.DM.DataManagement;
+using ScrumTable.Common.Collections;
 using ScrumTable.Common.FileSystem;
 using ScrumTable.Config.ConfigManagement;
 using ScrumTable.Config.ElementManagement;
 using ScrumTable.Config.UserManagement;
+using ScrumTable.UI.ViewModel;
 using ScrumTable.UI.ViewModel.Controller;
 using ScrumTable.UI.ViewModel.Data;
+using ScrumTable.UI.ViewModel.View;
 using ScrumTable.Tests.Domain;
 using ScrumTable.Tests.Local;
 using Unity;
@@ -58,6 +61,49 @@ namespace ScrumTable.Tests.ViewModel
             data.SetMemberHidden("Alice Meier", false);
             Assert.True(data.ContainsFilter(story));
             Assert.Equal(new[] { "Filter", "Filter" }, announced);
+        }
+
+        [Fact]
+        public void AMemberNameTheDriverOffersForTheAssignedMemberAssignsThatMemberUndoably()
+        {
+            Task task = DomainTests.LoadProject().Iterations.SelectMany(iteration => iteration.Stories).SelectMany(story => story.Tasks).First(item => item.AssignedMember != null);
+            Member before = task.AssignedMember;
+            string offered = task.ItemType.FieldMeta.TryGetByName("MemberId").SuggestedValues.Cast<string>().First(name => name != before.Name);
+
+            var back = new TaskViewModel(task);
+            var announced = new List<string>();
+            back.PropertyChanged += (sender, e) => announced.Add(e.PropertyName);
+
+            // As the back's pick list writes the chosen value.
+            back["MemberId"] = offered;
+
+            Assert.Equal(offered, task.AssignedMember.Name);
+            Assert.Contains("Item[]", announced);
+            Assert.Equal(offered, task["MemberId"]);
+            task.Context.UndoManager.Undo();
+            Assert.Equal(before.Name, task.AssignedMember.Name);
+        }
+
+        [Fact]
+        public void AStoryMovedToAnotherPriorityColumnHasTheColumnsReadAgain()
+        {
+            LoginAccountManager accounts = LoginAccountManager.Load();
+            accounts.AddAndSetLoginAccount();
+            ScrumViewModelData data = CreateController(accounts).Container.Resolve<ScrumViewModelData>();
+            Project project = DomainTests.LoadProject();
+            // The connection a log in opens, which needs the program's window to be made.
+            typeof(ScrumViewModelData).GetProperty("DataContext").SetValue(data, project.Context);
+            data.CurrentProject = project;
+            var planning = data.Container.Resolve<ProjectPlanningUserStoriesViewModel>();
+            UserStory story = project.Iterations.SelectMany(iteration => iteration.Stories).First(item => planning.RangeMust.IsInRange(item.Ranking));
+            var announced = new List<string>();
+            planning.PropertyChanged += (sender, e) => announced.Add(e.PropertyName);
+
+            Range should = planning.RangeShould;
+            planning.SetStackRank(new UserStoryViewModel(story), planning.GetNewStackStackInRange(should), should.Min, should.Max);
+
+            Assert.Equal(new[] { "UserStoriesMust", "UserStoriesShould", "UserStoriesCould", "UserStoriesNone" }, announced);
+            Assert.True(should.IsInRange(story.Ranking));
         }
 
         [Fact]

@@ -73,9 +73,9 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Menu
 
         public void Open(MenuEntry entry)
         {
-            // Until a data source is connected only the account screen opens; the others read
-            // the connected data.
-            if (ScrumData.DataContext == null && entry.NavigatonTarget != NavigationTarget.RegisterView)
+            // Until a connection has made a project current only the account screen opens; the
+            // others read the project's data.
+            if (ScrumData.CurrentProject == null && entry.NavigatonTarget != NavigationTarget.RegisterView)
             {
                 return;
             }

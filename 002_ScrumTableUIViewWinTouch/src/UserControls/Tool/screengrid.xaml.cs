@@ -109,6 +109,13 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool
                     }
                     ControlPlace.Children.Add(reportControl);
                 }
+                else if (_lastUsedScreenType == typeof(StackedDailyScrumStoryBoard))
+                {
+                    // As the main window builds it: setting Config builds the board's columns.
+                    var storyBoard = (StackedDailyScrumStoryBoard)Container.Resolve(_lastUsedScreenType);
+                    storyBoard.Config = ElementManager.GetTargetConfig(NavigationTarget.DailyScrumStoryBoard.ToString());
+                    ControlPlace.Children.Add(storyBoard);
+                }
                 else
                 {
                     // Any other screen type must resolve to a UIElement, or the cast throws.

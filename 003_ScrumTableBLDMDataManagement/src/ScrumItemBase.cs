@@ -25,7 +25,8 @@ namespace ScrumTable.BL.DM.DataManagement
                 SchemaBase schema = GetSchema(name);
                 if (schema == AssignedMemberSchema)
                 {
-                    return (AssignedMember == null) ? null : AssignedMember.Name;
+                    Member member = AssignedMember;
+                    return (member == null) ? null : member.Name;
                 }
                 return DataObject[schema.SchemaName];
             }

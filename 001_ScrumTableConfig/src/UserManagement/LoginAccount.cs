@@ -167,7 +167,7 @@ namespace ScrumTable.Config.UserManagement
             get
             {
                 bool hasEmptyLogins = ( this.CryptedLogins.Count == 0 && this._deCryptedLogins.Count == 0);
-                return !hasEmptyLogins && !string.IsNullOrEmpty(ServerName) && !string.IsNullOrEmpty(CryptedLogins[0].Right);
+                return !hasEmptyLogins && !string.IsNullOrEmpty(ServerName) && !string.IsNullOrEmpty(CryptedLogins.Count > 0 ? CryptedLogins[0].Right : _deCryptedLogins[0].Right);
             }
         }
 

@@ -23,10 +23,17 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.HtmlRichText.AttachedProperti
 			,new FrameworkPropertyMetadata((String) null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
 												 OnBoundDocumentChanged));
 
+		// Marks a box that was disabled because its bound HTML could not be loaded.
+		private static readonly DependencyProperty DisabledOnLoadError = DependencyProperty.RegisterAttached("DisabledOnLoadError"
+			,typeof(bool), typeof(RichTextboxAssistant), new PropertyMetadata(false));
+
+		// The box whose own text change is currently being written back.
+		private static RichTextBox updatingBox;
+
 		private static void OnBoundDocumentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var box = d as RichTextBox;
-			if(box == null)
+			if(box == null || box == updatingBox)
 			{
 				return;
 			}
@@ -56,12 +63,18 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.HtmlRichText.AttachedProperti
 
 				// Reattached only when loading succeeds. On failure the box is disabled and left
 				// detached, so the error text is never written back.
+				if ((bool)box.GetValue(DisabledOnLoadError))
+				{
+					box.ClearValue(DisabledOnLoadError);
+					box.IsEnabled = true;
+				}
 				AttachEventHandler(box);
 			} catch (Exception exc)
 			{
 				Logger<Logger>.Warn(exc);
 				box.Document.Blocks.Add(new Paragraph(new Run(LanguageContext.Instance.Dictionary.Translate<String>("Error_HTML_Parse","Text"))) {Foreground = Brushes.Red});
 				box.IsEnabled = false;
+				box.SetValue(DisabledOnLoadError, true);
 			}
 		}
 
@@ -130,7 +143,15 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.HtmlRichText.AttachedProperti
 
 				// Set the Xaml on the dependencyproperty and with that also update the
 				// source property.
-				SetBoundDocument(box, xaml);
+				updatingBox = box;
+				try
+				{
+					SetBoundDocument(box, xaml);
+				}
+				finally
+				{
+					updatingBox = null;
+				}
 			}
 		}
 

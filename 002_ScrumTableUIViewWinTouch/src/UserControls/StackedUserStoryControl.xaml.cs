@@ -290,8 +290,8 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
         private void CollectionChanged(DomainCollectionChangedEventArgs childEvent)
         {
             // Rebuilds only when the changed collection is this story's tasks or bugs.
-            // StackedUserStory must be set.
-            if (childEvent.Owner == StackedUserStory.Tasks || childEvent.Owner == StackedUserStory.Bugs)
+            // Nothing happens while no StackedUserStory is set.
+            if (StackedUserStory != null && (childEvent.Owner == StackedUserStory.Tasks || childEvent.Owner == StackedUserStory.Bugs))
             {
                 Init();
             }
@@ -354,7 +354,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
             }
             else
             {
-                StackedUserStorie = null;
+                StackedUserStory = null;
             }
         }
 
@@ -428,8 +428,8 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
         {
             var domainArgs = e as DomainChangedEventArgs;
 
-            // Only domain change events are handled.
-            if (domainArgs == null)
+            // Only domain change events are handled, and only while a story is bound.
+            if (domainArgs == null || StackedUserStory == null)
             {
                 return;
             }

@@ -62,7 +62,7 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
             var item = DataContext as IScrumItemViewModel<DomainBase>;
             if (item != null && _click.IsClickInTimeAndPlace(e))
             {
-                ScrumItemControlBack.ShowItem(item, PointToScreen(new Point()));
+                ScrumItemControlBack.ShowItem(item, TranslatePoint(new Point(), Application.Current.MainWindow));
             }
         }
     }

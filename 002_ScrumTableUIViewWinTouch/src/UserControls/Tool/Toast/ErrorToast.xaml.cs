@@ -35,9 +35,8 @@ namespace ScrumTable.UI.View.WinTouch.UserControls.Tool.Toast
         {
             IScrumItemViewModel<DomainBase> item = (sender as FrameworkElement).DataContext as IScrumItemViewModel<DomainBase>;
 
-            // Touch position is taken relative to this toast, while the mouse path uses the main
-            // window.
-            ScrumItemControlBack.ShowItem(item, e.GetTouchPoint(this).Position);
+            // Touch position is taken relative to the main window, as on the mouse path.
+            ScrumItemControlBack.ShowItem(item, e.GetTouchPoint(Application.Current.MainWindow).Position);
             e.Handled = true;
         }
 

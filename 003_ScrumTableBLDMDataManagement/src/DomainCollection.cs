@@ -266,9 +266,7 @@ namespace ScrumTable.BL.DM.DataManagement
         /// </summary>
         public void Refresh(bool loadDeep = false)
         {
-            // Clearing the cache first keeps PrepareDataLoad from raising RefreshPending, so no
-            // Reset event follows this refresh.
-            _dataStorage = null;
+            // LoadData disposes the old elements and raises a Reset event if the cache was loaded.
             LoadData(loadDeep);
         }
 
@@ -671,7 +669,7 @@ namespace ScrumTable.BL.DM.DataManagement
             if (!IsDisposed)
             {
                 // Handles only changes made directly under this collection's parent.
-                if (e.ParentIdChain == _parent.IdChain)
+                if (e.ParentIdChain == ParentIds)
                 {
                     switch (e.Action)
                     {
@@ -809,7 +807,7 @@ namespace ScrumTable.BL.DM.DataManagement
 
             private void EnsureContinue(IAsyncResult result)
             {
-                if (!result.IsCompleted)
+                if (!result.IsCompleted && !_abort)
                 {
                     // The first error is passed on and the abort flag stops any later success from
                     // being reported.

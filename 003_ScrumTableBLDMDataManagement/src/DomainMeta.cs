@@ -63,8 +63,8 @@ namespace ScrumTable.BL.DM.DataManagement
 		/// <summary>Gets the <see cref="IDomainCollection"/> that is the owner of this item</summary>
 		internal override IDomainCollection ParentCollection
 		{
-			// Meta objects are owned by their type's collection, as ScrumItemType does.
-			get { return Parent.SearchCollection<ScrumItemType>(); }
+			// Meta objects are owned by the parent's collection of meta objects.
+			get { return Parent.SearchCollection<DomainMeta>(); }
 		}
 		internal override System.Collections.ICollection ChildCollections
 		{

@@ -80,10 +80,10 @@ namespace ScrumTable.BL.DM.DataManagement
         /// </summary>
         public bool CanUndo(SchemaBase schema,  object currentValue, object newValue)
         {
-            EnsureSchemaAvailable(schema);
+            EnsureSchemaAvailable(schema.SchemaName);
 
-            return _schemaToPropertyMapping[schema].CanUndoAction != null
-                   && _schemaToPropertyMapping[schema].CanUndoAction(currentValue, newValue);
+            return _schemaToPropertyMapping[schema.SchemaName].CanUndoAction != null
+                   && _schemaToPropertyMapping[schema.SchemaName].CanUndoAction(currentValue, newValue);
         }
 
 

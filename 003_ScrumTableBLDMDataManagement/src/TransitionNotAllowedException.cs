@@ -12,7 +12,7 @@ namespace ScrumTable.BL.DM.DataManagement
 		/// ArgumentNullException, so catch blocks for that type also catch it.
 		/// </summary>
 		public TransitionNotAllowedException(string workflowName, ScrumState currentState, ScrumState newState)
-			: base(String.Format(Resources.ExcTsnNotAllowed, workflowName, currentState, newState))
+			: base(null, String.Format(Resources.ExcTsnNotAllowed, workflowName, currentState, newState))
 		{ }
 	}
 }

@@ -462,7 +462,7 @@ namespace ScrumTable.Common.Collections
 
             // The second pass is skipped when both distinct sets have the same size and the first
             // pass found no missing keys. Equal sizes with such keys still both run.
-            if (list1.Count != list2.Count)
+            if (list1.Count != list2.Count || output.Count != 0)
             {
                 foreach (KeyValuePair<T, T> element in list2)
                 {

@@ -109,7 +109,7 @@ namespace ScrumTable.Common.Collections
         {
             PreCondition.AssertNotNull(item, "item");
 
-            return ((IDictionary<TKey, TValue>)this).Remove(item.Key);
+            return Contains(item) && ((IDictionary<TKey, TValue>)this).Remove(item.Key);
         }
 
         void IDictionary<TKey, TValue>.Add(TKey key, TValue value)

@@ -86,7 +86,7 @@ namespace ScrumTable.Common.Collections
 			{
 				return false;
 			}
-			return left.Equals(right);
+			return left.Equals((object)right);
 		}
 
 		/// <summary>

@@ -255,7 +255,12 @@ namespace ScrumTable.Common.Collections
         /// <returns></returns>
         public override int GetHashCode()
         {
-            return _joinedValues.GetHashCode();
+            int hash = 17;
+            foreach (T value in _values)
+            {
+                hash = unchecked(hash * 31 + (value == null ? 0 : value.GetHashCode()));
+            }
+            return hash;
         }
         #endregion
 

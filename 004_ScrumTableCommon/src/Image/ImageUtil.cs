@@ -55,7 +55,10 @@ namespace ScrumTable.Common.Image
             {
                 using (WebResponse response = request.GetResponse())
                 {
-                    image = System.Drawing.Image.FromStream(response.GetResponseStream());
+                    MemoryStream buffer = new MemoryStream();
+                    response.GetResponseStream().CopyTo(buffer);
+                    buffer.Position = 0;
+                    image = System.Drawing.Image.FromStream(buffer);
                 }
             }
             catch (Exception e)

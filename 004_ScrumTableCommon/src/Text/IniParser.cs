@@ -8,7 +8,7 @@ namespace ScrumTable.Common.Text
     public class IniParser
     {
         private const string KeyValueSeparator = " = ";
-        private static readonly Regex IniParserExpression = new Regex("^(?<key>[^=]*?)=(?<value>.*)$", RegexOptions.Multiline | RegexOptions.Compiled);
+        private static readonly Regex IniParserExpression = new Regex("^(?<key>[^=\\r\\n]*?)=(?<value>.*)$", RegexOptions.Multiline | RegexOptions.Compiled);
 
         public string ToString(IDictionary<string, string> toSerialize)
         {

@@ -58,7 +58,7 @@ namespace ScrumTable.Common.Excel.OpenXmlSdk
 			if (!_wbContext.Worksheets.TryGetWorksheet(toSave.TableName, out sheet))
 				return;
 
-			foreach (var dataRow in toSave.Rows.Cast<DataRow>())
+			foreach (var dataRow in toSave.Rows.Cast<DataRow>().Where(r => r.RowState != DataRowState.Deleted))
 				SaveModifiedRow(sheet, dataRow);
 		}
 

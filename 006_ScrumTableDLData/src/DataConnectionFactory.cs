@@ -28,11 +28,11 @@ namespace ScrumTable.DL.Data
         {
             get
             {
-                // Rescans and reloads every driver on each read. The scan is rooted at the current
-                // working directory, not the executable's folder, so changing the working
-                // directory changes which drivers are found.
+                // Rescans and reloads every driver on each read. The scan is rooted at the
+                // application's base directory, so the working directory does not affect which
+                // drivers are found.
                 return DataAssembly.FromDriversDirectory(
-                    Directory.GetCurrentDirectory());
+                    System.AppDomain.CurrentDomain.BaseDirectory);
             }
         }
 

@@ -63,10 +63,11 @@ namespace ScrumTable.Tests.Data
         }
 
         [Fact]
-        public void ListingTheDriversSkipsFilesThatAreNoDriver()
+        public void ListingTheDriversSkipsFilesThatAreNoDriverAndIgnoresTheWorkingFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            string drivers = Path.Combine(folder, "Drivers", "Other");
+            string drivers = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Drivers", "Other");
+            Directory.CreateDirectory(folder);
             Directory.CreateDirectory(drivers);
             File.Copy(typeof(ValueChain<>).Assembly.Location, Path.Combine(drivers, "Helper.dll"));
             File.WriteAllText(Path.Combine(drivers, "Broken.dll"), "no assembly");
@@ -74,12 +75,14 @@ namespace ScrumTable.Tests.Data
             try
             {
                 Directory.SetCurrentDirectory(folder);
-                Assert.Empty(DataConnectionFactory.AvailableDataAssemblies);
+                Assert.Equal(new[] { "Excel workbook", "ScrumTable - Local XML data storage assembly.", "Team Foundation Server" },
+                    DataConnectionFactory.AvailableDataAssemblies.Select(driver => driver.Description).OrderBy(name => name));
             }
             finally
             {
                 Directory.SetCurrentDirectory(current);
                 Directory.Delete(folder, true);
+                Directory.Delete(drivers, true);
             }
         }
     }

@@ -109,7 +109,8 @@ namespace ScrumTable.DL.Data.Common.Serialization
 			Uri linkToIndirectFile = TryStoreFileWithHtml(ref recommendedOutputFilePath, toDownload);
 
 			if (linkToIndirectFile != null)
-				TryStoreFile(ref recommendedOutputFilePath, linkToIndirectFile);
+				TryStoreFile(ref recommendedOutputFilePath, linkToIndirectFile,
+					Uri.Compare(toDownload, linkToIndirectFile, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0);
 
 			if (recommendedOutputFilePath.StartsWith(serverUrlBase))
 				return new Uri(recommendedOutputFilePath.Substring(serverUrlBase.Length + 1), UriKind.RelativeOrAbsolute);
@@ -145,8 +146,14 @@ namespace ScrumTable.DL.Data.Common.Serialization
 
 		private void TryStoreFile(ref string filePath, Uri toDownload)
 		{
+			TryStoreFile(ref filePath, toDownload, true);
+		}
+
+		private void TryStoreFile(ref string filePath, Uri toDownload, bool withCredentials)
+		{
 			var request = WebRequest.Create(toDownload);
-			request.Credentials = _connectionCtx.NetworkCredentials;
+			if (withCredentials)
+				request.Credentials = _connectionCtx.NetworkCredentials;
 			request.Method = RequestMethod;
 			request.Timeout = RequestTimeout;
 

@@ -206,6 +206,7 @@ namespace ScrumTable.DL.Data.Excel.Services
                 // The ID is replaced when no row with it exists, including -1. The ref ID must be
                 // built from the ID after this call.
                 DataRow existingRow = excelWorkbookMapper.IterationsSheet.GetOrCreateDataRow(ref id);
+                pair.Value.Element.AssignId(id);
                 string refId = RefIdConverter.ToRefId(id, name);
                 existingRow.SetColumnValue(
                     excelWorkbookMapper.GetRefIdFieldName(_dataContext.Schema.IterationSchema),
@@ -438,7 +439,10 @@ namespace ScrumTable.DL.Data.Excel.Services
                     row.SetColumnValue(_dataContext.Schema.AttachmentSchema.Name.SchemaMappedName, attachment.Name);
                     row.SetColumnValue(_dataContext.Schema.AttachmentSchema.Description.SchemaMappedName, attachment.Description);
                     // URI itself is never stored at XML file
-                    row.SetColumnValue(_dataContext.Schema.AttachmentSchema.Uri.SchemaMappedName, fileUri.ToLocalPath(), fileUri);
+                    if (fileUri != null)
+                    {
+                        row.SetColumnValue(_dataContext.Schema.AttachmentSchema.Uri.SchemaMappedName, fileUri.ToLocalPath(), fileUri);
+                    }
                 }
             }
         }

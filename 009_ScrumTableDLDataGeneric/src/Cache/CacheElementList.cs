@@ -72,7 +72,7 @@ namespace ScrumTable.DL.Data.Generic.Cache
         {
             get
             {
-                return _sortedList.Count;
+                return _sortedList.Where(bucket => bucket.State != CacheElementListEntryState.Removed).Count();
             }
         }
 

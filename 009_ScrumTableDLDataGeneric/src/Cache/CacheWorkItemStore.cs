@@ -555,7 +555,7 @@ namespace ScrumTable.DL.Data.Generic.Cache {
     private void RemoveExistingWorkItemParentLink(UpdateContext updateCtx, Action<CacheWorkItemLink> removeActionOnCurrentCollection, Action<CacheWorkItemLink> removeActionOnReferencedCollection) {
       switch (updateCtx.ChangedCollection) {
         case CacheWorkItemLinkCollection.Child:
-          RemoveWorkItemLinkIfAvailable(updateCtx.ReferencedWorkItemLink, updateCtx.CurrentWorkItemLinkCollection, removeActionOnCurrentCollection);
+          RemoveWorkItemLinkIfAvailable(updateCtx.CurrentWorkItemLink, updateCtx.ReferencedWorkItemLinkCollection, removeActionOnReferencedCollection);
           break;
         default:
           RemoveWorkItemLinkIfAvailable(updateCtx.CurrentWorkItemLink, updateCtx.ReferencedWorkItemLinkCollection, removeActionOnReferencedCollection);
@@ -596,9 +596,7 @@ namespace ScrumTable.DL.Data.Generic.Cache {
         ReferencedWorkItemLink = store._ownerProject.OwnerContext.ElementFactory.CreateWorkItemLink(ReferencedWorkItem.Id, ReferencedWorkItem.UniqueId);
 
         CurrentWorkItem = currentWorkItem;
-        // The current item's own collection is the opposite kind to the one that changed. This
-        // lets RemoveExistingWorkItemParentLink look at the current item's parent links when a
-        // child link is added.
+        // The current item's own collection is the opposite kind to the one that changed.
         CurrentWorkItemLinkCollection = (ChangedCollection == CacheWorkItemLinkCollection.Child) ? CurrentWorkItem.ParentLinks : CurrentWorkItem.ChildLinks;
         CurrentWorkItemLink = store._ownerProject.OwnerContext.ElementFactory.CreateWorkItemLink(CurrentWorkItem.Id, CurrentWorkItem.UniqueId);
       }

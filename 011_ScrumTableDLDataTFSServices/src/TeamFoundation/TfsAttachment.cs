@@ -48,6 +48,11 @@ namespace ScrumTable.DL.Data.TFS.Services.TeamFoundation
         /// </summary>
         private string _filePath;
 
+        /// <summary>
+        ///   The file path given to the constructor.
+        /// </summary>
+        private readonly string _ownedFilePath;
+
         #endregion
 
         #region Properties
@@ -141,6 +146,7 @@ namespace ScrumTable.DL.Data.TFS.Services.TeamFoundation
             // parameter all share DefaultId.
             this._id = TryGetIdFromAttachmentUri(data);
             this._filePath = filePath;
+            this._ownedFilePath = filePath;
         }
 
         #endregion
@@ -196,11 +202,11 @@ namespace ScrumTable.DL.Data.TFS.Services.TeamFoundation
                     }
                 });
 
-            // The local path is treated as a directory and deleted recursively, including any
-            // files other code placed there.
-            if (this._filePath != null)
+            // The local path given to the constructor is treated as a directory and deleted
+            // recursively, including any files other code placed there.
+            if (this._ownedFilePath != null)
             {
-                var directoryContainingLocalAttachments = new DirectoryInfo(this._filePath);
+                var directoryContainingLocalAttachments = new DirectoryInfo(this._ownedFilePath);
                 if (directoryContainingLocalAttachments.Exists)
                 {
                     directoryContainingLocalAttachments.Delete(true);

@@ -20,6 +20,7 @@ namespace ScrumTable.DL.Data.TFS.Services.TeamFoundation {
         private readonly int _id;
         private readonly Attachment _data;
         private string _filePath;
+        private readonly string _ownedFilePath;
 
         public IDictionary<string, IDisposable> PropertyData { get; private set; }
 
@@ -67,6 +68,7 @@ namespace ScrumTable.DL.Data.TFS.Services.TeamFoundation {
             _data = data;
             _id = TryGetIdFromAttachmentUri(data);
             _filePath = filePath;
+            _ownedFilePath = filePath;
         }
 
         /// <summary>
@@ -97,8 +99,9 @@ namespace ScrumTable.DL.Data.TFS.Services.TeamFoundation {
                         pair.Value.Dispose();
                 });
 
-            if (_filePath != null) {
-                var directoryInfo = new DirectoryInfo(_filePath);
+            // Only the path given to the constructor is deleted, never one read from the comment.
+            if (_ownedFilePath != null) {
+                var directoryInfo = new DirectoryInfo(_ownedFilePath);
 
                 // Delete will delete both contents and directory ( recursive deletion)
                 if (directoryInfo.Exists)

@@ -31,13 +31,13 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Config.Driver
         {
             get
             {
-                // GetService never returns null, so this always yields a service for "Wss", even
-                // an unconfigured default.
+                // Yields the first configured portal service; if none is configured, an
+                // unconfigured default for "Wss".
                 return (from portalSvcNames in _portalServiceConfigNames
                                         select new {portalServiceName = portalSvcNames, portalService = GetService(portalSvcNames) } 
                                         into tuple
-                       where tuple.portalService != null
-                                  select tuple.portalService).FirstOrDefault();
+                       where Services != null && Services.Any(svc => svc.Name == tuple.portalServiceName)
+                                  select tuple.portalService).FirstOrDefault() ?? GetService(_portalServiceConfigNames[0]);
             }
         }
 

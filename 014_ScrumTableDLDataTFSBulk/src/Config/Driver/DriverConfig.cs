@@ -31,8 +31,8 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Config.Driver
         public List<Service> Services { get; set; }
 
         /// <summary>
-        /// GetService never returns null, so this property always yields the "Wss" entry
-        /// (configured or a default one) and never falls back to "Portal".
+        /// Yields the first configured portal service, "Wss" before "Portal"; if none is
+        /// configured, a default one for "Wss".
         /// </summary>
         [System.Xml.Serialization.XmlIgnore]
         internal Service PortalConfig
@@ -41,9 +41,9 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Config.Driver
             {
                 return
                     _portalServiceConfigNames.Select(portalSvcNames => new {portalSvcNames, portalService = GetService(portalSvcNames)})
-                        .Where(e => e.portalService != null)
+                        .Where(e => Services != null && Services.Any(svc => svc.Name == e.portalSvcNames))
                         .Select(e => e.portalService)
-                        .FirstOrDefault();
+                        .FirstOrDefault() ?? GetService(_portalServiceConfigNames[0]);
             }
         }
 

@@ -64,7 +64,7 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Services
         private NamedValue GetFieldDefinitionDefaultValue(ReportService.ReportParameter repParam, IList<NamedValue> allowedValues)
         {
             // Only the first server default counts; additional defaults are ignored.
-            string serverDefaultValue = repParam.DefaultValues.FirstOrDefault();
+            string serverDefaultValue = (repParam.DefaultValues != null) ? repParam.DefaultValues.FirstOrDefault() : null;
 
             if (serverDefaultValue != null)
             {

@@ -85,7 +85,7 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Services
         /// </summary>
         private NamedValue GetFieldDefinitionDefaultValue(ReportService.ReportParameter repParam, IList<NamedValue> allowedValues)
         {
-            var serverDefaultValue = repParam.DefaultValues.FirstOrDefault();
+            var serverDefaultValue = (repParam.DefaultValues != null) ? repParam.DefaultValues.FirstOrDefault() : null;
             if (serverDefaultValue != null)
             {
                 if (allowedValues.Count > 0)

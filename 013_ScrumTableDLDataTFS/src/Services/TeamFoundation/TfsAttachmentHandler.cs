@@ -72,7 +72,7 @@ namespace ScrumTable.DL.Data.TFS.Services.TeamFoundation {
             // DefaultId (-1), so passing -1 removes the last of those.
             RemoveAttachmentById(fileId);
 
-            var attachment = new Attachment(localPath.ToLocalPath());
+            var attachment = new Attachment(localPath.ToLocalPath(), comment);
             _workItem.Attachments.Add(attachment);
             return new TfsAttachment(attachment, localPath.ToLocalPath());
         }

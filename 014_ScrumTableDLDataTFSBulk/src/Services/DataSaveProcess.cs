@@ -163,7 +163,8 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Services
 	        loadedSaveContexts = this.StoreWorkItemChanges(tfsContext.WorkItems);
 	    }
             // Reloading from the server always runs, even when nothing changed locally or creation
-            // failed. In those cases loadedSaveContexts is null or lacks the failed items.
+            // failed. In those cases loadedSaveContexts is null or holds failed new items only under
+            // keys that no server ID matches.
             SyncWorkItemsBackFromTfs(tfsContext.WorkItems, loadedSaveContexts);
             // This must run after the reload. Identities written during the reload give the new
             // IDs that links resolve to unique IDs.
@@ -722,6 +723,14 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Services
 	        this.FillIdsIntoCacheTree(newWorkItems);
 	        this.FillIdsIntoIdentityStore(newWorkItems);
 	        return true;
+	    }
+
+	    // Failed items are kept under negative keys, which never match a server ID, so their
+	    // errors can still be reported to the save pairs.
+	    int failedKey = 0;
+	    foreach (WorkItemSaveContext failed in newWorkItems.Values.Where(wisc => wisc.HasError))
+	    {
+	        localWorkItemStore[--failedKey] = failed;
 	    }
 
 	    // A WorkItem that was never stored on the server has Id 0. Only items that got a real ID

@@ -264,6 +264,16 @@ namespace ScrumTable.Tests.Tfs
             Assert.Equal("Check the PIN", _server.WorkItemStore.GetWorkItem(_task.Id).Title);
             IDataContext reloaded = ConnectAndLoad(new PumpDispatcher());
             Assert.Equal(new DateTime(2026, 12, 21), ByName(reloaded, schema.IterationSchema)["Sprint 1"]["EndTime"]);
+
+            // A new task the server refuses to create comes back with its error as well.
+            errors.Clear();
+            IDataObject newTask = context.Storage[schema.TaskSchema].Insert(context.Storage[schema.TaskSchema].GetAll().Single().Key);
+            newTask["Name"] = string.Empty;
+            saved = null;
+            context.ExportData(result => saved = (ICancellableDataResult)result);
+            dispatcher.RunUntil(() => saved != null);
+            Assert.False(saved.DataAccepted);
+            Assert.Equal(newTask.Id, errors.Single().IdChain.Top);
             GC.KeepAlive(onEndUpdate);
         }
 

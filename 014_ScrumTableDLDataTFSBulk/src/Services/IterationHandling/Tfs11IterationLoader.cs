@@ -83,7 +83,7 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Services.IterationHandling
                 string iterationName = GetIterationPathName(iterationNode.Path);
                 // Dates are keyed by node URI, which is expected to match the NodeID attribute
                 // read from the structure XML.
-                IterationNodeData iterationInfo = iterationInfos.TryGetValue(iterationNode.Uri.ToString());
+                IterationNodeData iterationInfo = iterationInfos != null ? iterationInfos.TryGetValue(iterationNode.Uri.ToString()) : null;
 
                 var iteration = context.CacheProject.OwnerContext.ElementFactory.CreateIteration(iterationNode.Uri.ToString(), iterationNode.Id, index, iterationName, iterationNode.Path,
                                                                        iterationInfo != null ? iterationInfo.StartDate : defaultDateTime,

@@ -754,8 +754,8 @@ namespace ScrumTable.UI.View.CustomControl
                 child.RenderTransform = translate;
             }
 
-            // Only a positive offset is applied, and only across the lines.
-            if (_offset > 0)
+            // Only a positive, finite offset is applied, and only across the lines.
+            if (_offset > 0 && !double.IsInfinity(_offset))
             {
                 if (Orientation == Orientation.Horizontal)
                 {

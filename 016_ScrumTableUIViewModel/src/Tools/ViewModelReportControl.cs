@@ -55,6 +55,11 @@ namespace ScrumTable.UI.ViewModel.Tools
             {
                 // Looks up the report by name in the current project; if that project has no
                 // report of that name, the result is null and no exception is thrown.
+                if (SelectedReport == null)
+                {
+                    return null;
+                }
+
                 var report = ScrumData.CurrentProject.Reports.FirstOrDefault(x => x.Name == SelectedReport.Name);
 
                 if (report != null)
@@ -70,6 +75,11 @@ namespace ScrumTable.UI.ViewModel.Tools
         {
             get
             {
+                if (SelectedReport == null)
+                {
+                    return null;
+                }
+
                 var report = ScrumData.CurrentProject.Reports.FirstOrDefault(x => x.Name == SelectedReport.Name);
                 
                 if (report != null)

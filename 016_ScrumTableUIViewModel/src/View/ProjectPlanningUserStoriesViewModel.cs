@@ -256,6 +256,7 @@ namespace ScrumTable.UI.ViewModel.View
             using (ScrumData.DataContext.DisableElementChangedEvents())
             {
                 double oldStackRank = story.Ranking.GetValueOrDefault();
+                bool hadRanking = story.Ranking.HasValue;
 
                 // Dropping an item on its own ranking changes nothing, so no renumbering is done.
                 if (story.Ranking == stackRankNew)
@@ -271,7 +272,7 @@ namespace ScrumTable.UI.ViewModel.View
                 // The new ranking is already set on the story, so the branch is chosen from the
                 // old ranking: a story that was inside minValue..maxValue is moved within that
                 // stack, and a story that had no ranking or came from another range is inserted.
-                if (story.Ranking != null && oldStackRank >= minValue && oldStackRank <= maxValue)
+                if (hadRanking && oldStackRank >= minValue && oldStackRank <= maxValue)
                 {
                     MoveStackInRange(story, oldStackRank, stackRankNew, orderedUserStories);
                 } else

@@ -104,6 +104,16 @@ namespace ScrumTable.Tests.ViewModel
 
             Assert.Equal(new[] { "UserStoriesMust", "UserStoriesShould", "UserStoriesCould", "UserStoriesNone" }, announced);
             Assert.True(should.IsInRange(story.Ranking));
+
+            // A story without a ranking goes to the end of the column it is dropped on, and the
+            // stories there keep their places.
+            Range must = planning.RangeMust;
+            UserStory ranked = project.Iterations.SelectMany(iteration => iteration.Stories).First(item => must.IsInRange(item.Ranking));
+            double? before = ranked.Ranking;
+            story.Ranking = null;
+            planning.SetStackRank(new UserStoryViewModel(story), planning.GetNewStackStackInRange(must), must.Min, must.Max);
+            Assert.Equal(before, ranked.Ranking);
+            Assert.True(must.IsInRange(story.Ranking));
         }
 
         [Fact]

@@ -246,7 +246,7 @@ namespace ScrumTable.UI.ViewModel.View
                     // selection; if it offers none, the schema stays null.
                     var assembly = ScrumViewModelData.GetDataAssembly(value);
 
-                    var first = assembly.DataSchemaSelector.FirstOrDefault();
+                    var first = (assembly != null) ? assembly.DataSchemaSelector.FirstOrDefault() : null;
                     if (first != null)
                     {
                         SchemaName = first.Name;

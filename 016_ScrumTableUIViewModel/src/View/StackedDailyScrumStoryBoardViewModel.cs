@@ -24,13 +24,13 @@ namespace ScrumTable.UI.ViewModel.View {
 
 
         /// <summary>
-        /// Refreshed on every read while a project is loaded; both branches merge into the same
-        /// kept list, which stays null until a project exists.
+        /// Refreshed on every read while a project and an iteration are loaded; both branches
+        /// merge into the same kept list, which stays null until then.
         /// </summary>
         public ObservableCollection<UserStoryViewModel> UserStoriesAsViewModel {
             get {
                 var currentProject = ScrumData.CurrentProject;
-                if (currentProject != null) {
+                if (currentProject != null && ScrumData.CurrentIteration != null) {
                     if (_userStoriesViewModel == null)
                         _userStoriesViewModel = SetUserStoriesOnList(ref _userStoriesViewModel);
                     else
@@ -57,6 +57,9 @@ namespace ScrumTable.UI.ViewModel.View {
         public List<List<UserStoryViewModel>> UserStoriesAsMultipleList {
             get {
                 var returnList = new List<List<UserStoryViewModel>>();
+
+                if (_scrumData.CurrentIteration == null)
+                    return returnList;
 
                 var stories = _scrumData.CurrentIteration.Stories;
 

@@ -14,7 +14,7 @@ using Xunit;
 namespace ScrumTable.Tests.Local
 {
     /// <summary>
-    /// Loads the Local driver as the program does: from Drivers/Local below the working folder.
+    /// Loads the Local driver as the program does: from Drivers/Local below the program's folder.
     /// Each test starts from the sample data the driver ships. The tests that change the working
     /// folder run one at a time.
     /// </summary>

@@ -379,13 +379,13 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
                 // after the item.
                 using (task.Original.Context.UndoManager.CaptureUndoRedoAction(task.Name))
                 {
-                    ((TaskViewModel)e.Cursor.Data).State = StoryState;
+                    task.State = StoryState;
 
                     // Items from another story are re-parented here. Items already under this
                     // story only change state.
-                    if (StackedUserStory.Original.Id != ((TaskViewModel)e.Cursor.Data).Original.Parent.Id)
+                    if (StackedUserStory.Original.Id != task.Original.Parent.Id)
                     {
-                        StackedUserStory.Tasks.Add(((TaskViewModel)e.Cursor.Data).Original);
+                        StackedUserStory.Tasks.Add(task.Original);
                     }
                 }
             }
@@ -396,11 +396,11 @@ namespace ScrumTable.UI.View.WinTouch.UserControls
 
                 using (bug.Original.Context.UndoManager.CaptureUndoRedoAction(bug.Name))
                 {
-                    ((BugViewModel)e.Cursor.Data).State = StoryState;
+                    bug.State = StoryState;
 
-                    if (StackedUserStory.Original.Id != ((BugViewModel)e.Cursor.Data).Original.Parent.Id)
+                    if (StackedUserStory.Original.Id != bug.Original.Parent.Id)
                     {
-                        StackedUserStory.Bugs.Add(((BugViewModel)e.Cursor.Data).Original);
+                        StackedUserStory.Bugs.Add(bug.Original);
                     }
                 }
             }

@@ -59,18 +59,20 @@ namespace ScrumTable.DL.Data.Generic.Cache {
 		public bool Equals(CacheWorkItemLink obj) {
 			if (ReferenceEquals(obj, null))
 				return false;
-			// Only the related unique id decides equality; RelatedId and UniqueId are ignored, so
-			// links built without a related unique id all compare equal.
+			// The related unique id decides equality; links built without one (both empty) compare
+			// by RelatedId. UniqueId is ignored.
+			if (obj.RelatedUnqiueId == string.Empty && RelatedUnqiueId == string.Empty)
+				return obj.RelatedId == RelatedId;
 			return obj.RelatedUnqiueId == RelatedUnqiueId;
 		}
 
 		/// <summary>
-		/// The hash follows RelatedUnqiueId, so keep it non-null and unchanged while the link sits
-		/// in a hashed collection.
+		/// The hash follows RelatedUnqiueId (RelatedId while that is empty), so keep it non-null
+		/// and unchanged while the link sits in a hashed collection.
 		/// </summary>
 		public override int GetHashCode() {
 			// ReSharper disable once NonReadonlyFieldInGetHashCode
-			return RelatedUnqiueId.GetHashCode();
+			return RelatedUnqiueId == string.Empty ? RelatedId.GetHashCode() : RelatedUnqiueId.GetHashCode();
 		}
 		#endregion
 

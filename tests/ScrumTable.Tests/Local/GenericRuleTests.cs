@@ -50,6 +50,21 @@ namespace ScrumTable.Tests.Local
         }
 
         [Fact]
+        public void LinksLoadedByBackEndIdOnlyStayApartByTheItemTheyPointTo()
+        {
+            var schema = LocalDriverTests.ConnectAndLoad().Schema.TaskSchema;
+            var factory = new CacheElementFactory();
+            CacheWorkItemType type = factory.CreateWorkItemType(schema.SchemaMappedName, schema, new CacheFieldDefinition[0], factory.CreateWorkflow(factory.CreateTransitions(new[] { "Active" }), schema.State));
+            CacheWorkItem item = factory.CreateWorkItem(type, 1, "Story", 1, -1, "Active", string.Empty, string.Empty, null, null,
+                new[] { factory.CreateWorkItemLink(20), factory.CreateWorkItemLink(21) }, null, null);
+
+            item.ChildLinks.Add(factory.CreateWorkItemLink(22));
+            item.ChildLinks.Remove(factory.CreateWorkItemLink(21));
+
+            Assert.Equal(new[] { 20, 22 }, item.ChildLinks.Select(link => link.RelatedId));
+        }
+
+        [Fact]
         public void MergingASaveKeepsNewerEditsAndAFailedSaveMarksItsChangesAgain()
         {
             var values = new CacheTrackedDictionary();

@@ -78,11 +78,9 @@ namespace ScrumTable.UI.ViewModel
 
 		protected override void ReleaseManagedResources()
 		{
+			// The project is shared with the data context and the other view models, so it is
+			// left alive; only the handler is removed.
 			_project.PropertyChanged -= OnProjectPropertyChanged;
-			// Disposing this view model also disposes the wrapped project, so nothing else may
-			// keep using that project afterwards. The handler is removed first so nothing raised
-			// during disposal is relayed.
-			_project.Dispose();
 			
 			// Call base, to release pending Bind - request etc
 			base.ReleaseManagedResources();

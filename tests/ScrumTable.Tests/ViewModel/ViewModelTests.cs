@@ -117,6 +117,14 @@ namespace ScrumTable.Tests.ViewModel
         }
 
         [Fact]
+        public void AReleasedProjectViewModelLeavesTheSharedProjectAlive()
+        {
+            Project project = DomainTests.LoadProject();
+            new ProjectViewModel(project, null).Dispose();
+            Assert.Equal("Sample Project", project.Name);
+        }
+
+        [Fact]
         public void LogInFromTheStartOpensTheLastUsedScreenAndLogOutSavesTheAccountAndReturnsToTheStart()
         {
             File.Delete(DataFolderUtil.GetConfigUserPath(LoginAccountManager.FileName));

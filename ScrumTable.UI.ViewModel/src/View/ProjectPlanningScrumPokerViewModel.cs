@@ -56,9 +56,8 @@ namespace ScrumTable.UI.ViewModel.View
             {
                 _scrumData = value;
                 // Without a current project or iteration (the story lists are built from the
-                // iteration) no handlers, views or totals are set up.
-                // ReleaseManagedResources then reaches unsubscribed events and null collection
-                // views.
+                // iteration) no handlers, views or totals are set up, and ReleaseManagedResources
+                // has nothing to release.
                 if (value.CurrentProject == null || value.CurrentIteration == null) return;
                 AllCards = ScrumPokerCard.CreateCardsForDomain();
 
@@ -82,8 +81,8 @@ namespace ScrumTable.UI.ViewModel.View
             get
             {
                 // The velocity data is recomputed on every read. Once the collection exists,
-                // existing entries are updated in place by name, so iterations added later never
-                // get an entry, and an entry with no match receives null.
+                // existing entries are updated in place by name, entries of iterations that are
+                // gone are removed and iterations added later are appended.
                 var velocity = VelocityIterationData.CreateVelocityDataForProject(ElementManager, ScrumData, SelectedIteration);
                 if (_velocity == null)
                 {
@@ -91,7 +90,9 @@ namespace ScrumTable.UI.ViewModel.View
                 }
                 else
                 {
+                    foreach (var iterationData in _velocity.Where(x => velocity.All(y => y.Name != x.Name)).ToList()) _velocity.Remove(iterationData);
                     foreach (var iterationData in _velocity) iterationData.SetValues(velocity.FirstOrDefault(x => x.Name == iterationData.Name));
+                    foreach (var iterationData in velocity.Where(x => _velocity.All(y => y.Name != x.Name))) _velocity.Add(iterationData);
                 }
                 return _velocity;
             }
@@ -312,10 +313,15 @@ namespace ScrumTable.UI.ViewModel.View
 
         protected override void ReleaseManagedResources()
         {
+            if (_collectionViews[0] == null)
+            {
+                base.ReleaseManagedResources();
+                return;
+            }
             ScrumData.DataContext.ElementChanged -= OnDataContextElementChanged;
             ScrumData.DataContext.CollectionChanged -= OnDataContextCollectionChanged;            
             ScrumData.PropertyChanged -= OnScrumDataPropertyChanged;
-            // Both lists are assumed to have been built; a null list throws here.
+            // Both lists were built with the collection views.
             foreach (var item in _unratedStories) item.Dispose();
             foreach (var item in _ratedStories) item.Dispose();
             foreach (var collectionView in _collectionViews) collectionView.SortDescriptions.Clear();

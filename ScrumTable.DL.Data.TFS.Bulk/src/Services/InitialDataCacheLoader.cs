@@ -170,25 +170,32 @@ namespace ScrumTable.DL.Data.TFS.Bulk.Services {
         /// </summary>
         private void LoadProjectData(ValueChain<string> projectIdChain) {
             // The top of the chain selects the project. The connection opened here is owned by the
-            // context from now on.
+            // context from now on, until the chain ends in cacheImport.
             DataLoadContext context = InitDataLoadContext(_chache.Projects[projectIdChain.Top]);
             
             _importMonitor.ReportProgress(ProjectLoadPart, 1, ProjectLoadPartsTotal);
 
-            // Members load synchronously. A failure is rethrown and ends the project load through
-            // the catch in StartLoadProjectData.
-            StartLoadMemberData(context);
+            // Members load synchronously. A failure releases the context and is rethrown; it ends
+            // the project load through the catch in StartLoadProjectData.
+            try {
+                StartLoadMemberData(context);
+            } catch {
+                context.Dispose();
+                throw;
+            }
 
             _importMonitor.ReportProgress(ProjectLoadPart, 2, ProjectLoadPartsTotal);
 
             // This is the end of the chain and the only place the project sub progress closes on
             // the asynchronous path. Data is imported only when no stage failed. On error the
-            // partly collected lists are dropped.
+            // partly collected lists are dropped. Either way the context and its connection are
+            // released.
             Action<Exception> cacheImport = e => {
                 if (e == null) { //Das beim letzten Call ausgelöste Callback war erfolgreich -> Import initiieren
                     context.CacheProject.ImportData(context.LoadedIterations, context.LoadedReports, context.LoadedWorkItems);
                     context.CacheContext.CurrentProject = context.CacheProject;
                 }
+                context.Dispose();
                 _importMonitor.ReportProgress(ProjectLoadPart, ProjectLoadPartsTotal, ProjectLoadPartsTotal);
                 _importMonitor.EndSubProgress(ProjectLoadPart, e);
             };

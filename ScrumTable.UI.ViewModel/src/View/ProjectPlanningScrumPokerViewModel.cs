@@ -90,9 +90,8 @@ namespace ScrumTable.UI.ViewModel.View
                 }
                 else
                 {
-                    foreach (var iterationData in _velocity.Where(x => velocity.All(y => y.Name != x.Name)).ToList()) _velocity.Remove(iterationData);
                     foreach (var iterationData in _velocity) iterationData.SetValues(velocity.FirstOrDefault(x => x.Name == iterationData.Name));
-                    foreach (var iterationData in velocity.Where(x => _velocity.All(y => y.Name != x.Name))) _velocity.Add(iterationData);
+                    _velocity.UnionToLeft(velocity.Select(x => _velocity.FirstOrDefault(y => y.Name == x.Name) ?? x));
                 }
                 return _velocity;
             }
